@@ -1,0 +1,121 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace Moon.Timeline
+{
+    public class ClipData : IPooledItem
+    {
+        public EntityId EntityId;
+        public ClipIndex Index;
+        public MoonReference<ITimelineItem> ItemRef;
+        public NodeIndex StartNodeIndex;
+        public NodeIndex StopNodeIndex;
+        public TimelineItemConstraint StartConstraint;
+        public TimelineItemConstraint EndConstraint;
+        public int RuntimeId;
+        public ContextNode SolutionContext;
+        public int ExpectedStops;
+        public double StaticTimescale;
+        public bool IsInterruptibleGroup;
+        public bool IsMaxConstrainedGroup;
+        public bool HasCustomGroupContentEnd;
+        public EventIndex FirstEventIndex;
+
+        public ClipIndex ParentIndex;
+        public ClipIndex NextSiblingIndex;
+        public ClipIndex FirstChildIndex;
+        public ClipIndex LastChildIndex;
+        public ScopeBitmask OwnedScope;
+        public bool IsGroup;
+
+        public void Reinitialize(
+            ClipIndex index,
+            NodeIndex startNode,
+            NodeIndex stopNode,
+            ClipDef def,
+            int runtimeId
+        )
+        {
+            Index = index;
+            StartNodeIndex = startNode;
+            StopNodeIndex = stopNode;
+            EntityId = def.EntityId;
+            ItemRef = def.Item;
+            StartConstraint = def.StartConstraint;
+            EndConstraint = def.EndConstraint;
+            RuntimeId = runtimeId;
+            SolutionContext = def.Context;
+            ExpectedStops = def.ExpectedStops;
+            StaticTimescale = def.EstimatedTimescale;
+            IsInterruptibleGroup = def.IsInterruptibleGroup;
+            IsMaxConstrainedGroup = def.IsGlobalMaxTimeGroup;
+            HasCustomGroupContentEnd = def.HasCustomGroupContentEnd;
+            FirstEventIndex = default;
+        }
+
+        public bool IsOverhanging =>
+            StopNodeIndex.Timestamp != StartNodeIndex.Timestamp ||
+            StartNodeIndex.TimelineTime <= NodeIndex.TimelineTime_Root;
+        public bool IsEndConstrainedLegacy()
+        {
+            return
+                EndConstraint.EntityId != NodeIndex.NodeEntity_Unconstrained &&
+                EndConstraint.Event != EntityEvent.ContentEnd;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public T ResolveItemAs<T>() where T : class => (T)ItemRef.Object;
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public bool IsEndedByContentEnd()
+        {
+#if DEBUG
+            bool hasEnd = TryGetEvent(EntityEvent.ContentEnd, out _);
+            if (hasEnd && ResolveItemAs<ITimelineItem>().Ref.IsAlive == false)
+                return false;
+
+            return hasEnd;
+#endif
+            return EntityEvent.ContentEnd.IsSetIn(StopNodeIndex.Events);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public bool EndIsConstrained()
+        {
+            return StopNodeIndex.EntityId != NodeIndex.NodeEntity_Unconstrained;
+        }
+
+        public bool TryGetEvent(EntityEvent evt, Span<TimelineEvent> events, out EventIndex eventIndex)
+        {
+            for (int i = FirstEventIndex; i != -1; i = events[i].NextAssociatedIndex)
+            {
+                TimelineEvent ev = events[i];
+                if (ev.Event == evt)
+                {
+                    eventIndex = ev.EventIndex;
+                    return true;
+                }
+            }
+
+            eventIndex = default;
+            return false;
+        }
+
+        public string GetName()
+        {
+            return
+                IsGroup ? (
+                    string.IsNullOrEmpty(ResolveItemAs<TimelineEntityGroup>().Name) ?
+                    $"{IsInterruptibleGroup}LayeredGroup" :
+                    $"{IsInterruptibleGroup}LayeredGroup {ResolveItemAs<TimelineEntityGroup>().Name}"
+                ):
+                ResolveItemAs<ICall>().GetType().ToString();
+        }
+        
+        public bool IsRoot() => StartNodeIndex == NodeIndex.Root;
+
+        public void Reset()
+        {
+        }
+    }
+}

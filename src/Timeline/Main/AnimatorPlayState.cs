@@ -1,0 +1,10 @@
+namespace Moon.Timeline
+{
+	public enum AnimatorPlayState
+	{
+		Stopped,
+		Playing,
+		Paused,
+		None
+	}
+}

@@ -1,0 +1,9 @@
+namespace Moon.Timeline
+{
+	public enum EntityOperationPermit
+	{
+		PerformNormally,
+		AllowWithCustomHandling,
+		WontAllow
+	}
+}

@@ -1,0 +1,7 @@
+namespace Moon.Timeline
+{
+	public interface IRecordingContext
+	{
+		bool ShouldRecord { get; }
+	}
+}

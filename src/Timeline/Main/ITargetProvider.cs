@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Moon.Timeline
+{
+	public interface ITargetProvider
+	{
+		GameObject ExternalTarget { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Moon.Timeline
+{
+	public interface ITimelineBindingContext
+	{
+		void ApplyBindings();
+	}
+}

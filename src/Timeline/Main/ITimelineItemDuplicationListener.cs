@@ -1,0 +1,7 @@
+namespace Moon.Timeline
+{
+	public interface ITimelineItemDuplicationListener
+	{
+		void OnEntityDuplicated();
+	}
+}

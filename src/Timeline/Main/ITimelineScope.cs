@@ -1,0 +1,7 @@
+namespace Moon.Timeline
+{
+	public interface ITimelineScope : IItemsProvider<ITimelineItemRecord>, ITimelineItemWithBallsOfSteel, ITimelineEntity, ITimelineItem
+	{
+		float CurrentTime { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Moon.Timeline
+{
+	public interface IWaitContext
+	{
+		string WaitReason { get; }
+
+		bool HasWaitFinished();
+	}
+}

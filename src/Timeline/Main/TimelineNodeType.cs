@@ -1,0 +1,9 @@
+namespace Moon.Timeline
+{
+    public enum TimelineNodeType
+    {
+        Regular,
+        Marker,
+        Max
+    }
+}

@@ -1,0 +1,12 @@
+using Animation;
+using Moon.Assets;
+using Moon.Events;
+using UnityEngine;
+
+namespace Moon
+{
+    public class AnimationLayerContext
+    {
+        public MoonAnimatorLayerName LayerName = MoonAnimatorLayerName.Undefined;
+    }
+}

@@ -1,0 +1,12 @@
+using Moon.Camera;
+using Moon.Camera.Shakes;
+using UnityEngine;
+
+namespace Moon
+{
+    public class CameraShakeModifierContext
+    {
+        public float StrengthMultiplier = 1;
+        public float SpeedMultiplier = 1;
+    }
+}

@@ -1,0 +1,11 @@
+using Moon.Camera;
+using Moon.Camera.Shakes;
+using UnityEngine;
+
+namespace Moon
+{
+    public class IntensityMultiplierContext
+    {
+        public float Multiplier = 1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Moon
+{
+    public interface IDriven
+    {
+        bool ShouldUpdate { get; set; }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+
+namespace Moon.Timeline
+{
+    public static class ClipStateExtensions
+    {
+        public static void SetClipPlaying(this Span<ClipState> states, ClipIndex index, ref ClipIndex head)
+        {
+            ref var state = ref states[index];
+            var next = head;
+            var prev = state.PrevPlayingClip;
+
+            state.IsActive = true;
+            state.PrevPlayingClip = ClipIndex.Invalid;
+            state.NextPlayingClip = next;
+            state.Status = AnimatorPlayState.Unknown;
+
+            if (next.IsValid)
+                states[next].PrevPlayingClip = index;
+
+            if (prev.IsValid)
+                states[prev].NextPlayingClip = next;
+
+            head = index;
+        }
+
+        public static void SetClipNotPlaying(this Span<ClipState> states, ClipIndex index, ref ClipIndex head)
+        {
+            ref var state = ref states[index];
+            var next = state.NextPlayingClip;
+            var prev = state.PrevPlayingClip;
+
+            state.IsActive = false;
+            state.PrevPlayingClip = ClipIndex.Invalid;
+            state.NextPlayingClip = ClipIndex.Invalid;
+
+            if (next.IsValid)
+                states[next].PrevPlayingClip = prev;
+
+            if(prev.IsValid)
+                states[prev].NextPlayingClip = next;
+
+            if(head == index)
+                head = next;
+        }
+    }
+
+    public struct ClipState
+    {
+        /// <summary>
+        /// can be null if this is a multi-clip entity
+        /// </summary>
+        public ITimelineEntity Entity;
+        public int Value;
+        public int ValueDelta;
+        public ClipIndex NextPlayingClip;
+        public ClipIndex PrevPlayingClip;
+        public bool IsActive;
+        public AnimatorPlayState Status;
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace Moon.Timeline
+{
+    public static class ITimelineItemExtensions
+    {
+        /// <summary>
+        /// エンティティ・スコープ・アプリケーショントラックからUnityObjectを取り出す。そうでない場合はnull
+        /// </summary>
+        public static UnityEngine.Object AsUnityObject(this ITimelineItem item)
+        {
+            switch (item)
+            {
+                case ITimelineEntity entity: return entity.Component;
+                case ITimelineScope scope: return scope.ScopeData as UnityEngine.Object;
+                case ApplicationTrack app: return app;
+                default: return null;
+            }
+        }
+    }
+}

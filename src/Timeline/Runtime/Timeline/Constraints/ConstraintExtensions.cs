@@ -1,0 +1,28 @@
+using Moon.Timeline;
+
+namespace Moon.Timeline.Constraints
+{
+    public static class TimelineSolver
+    {
+        public static float ApproximateEvent(this ITimelineEntity scope, EntityId id, int eventId)
+        {
+            float pickedTime = 0;
+
+            var container = scope as PlaybackScope;
+            if (container == scope.PlaybackHandle.RunningScope)
+            {
+                pickedTime = scope.PlaybackHandle.Playhead;
+            }
+            else if (container != null)
+            {
+                pickedTime = container.GetTimelineItemRecordFor(id).GetEventIdTime(eventId);
+            }
+            else
+            {
+                pickedTime = scope.GetTimelineItemRecordFor(id).GetEventIdTime(eventId);
+            }
+
+            return pickedTime;
+        }
+    }
+}

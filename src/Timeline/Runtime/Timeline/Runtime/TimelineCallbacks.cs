@@ -1,0 +1,7 @@
+using System;
+using Moon.Timeline;
+
+public struct TimelinePlaybackCallbacks
+{
+    public Action<SolvedTimeline> OnTornDown;
+}

@@ -1,0 +1,52 @@
+using System;
+
+namespace Moon.Timeline
+{
+    using Constraints;
+
+    public unsafe class CustomTimelineConstraint: IConstraint
+    {
+        /// <summary>
+        /// Is the constraint dirty or should the cached value be evaluated?
+        /// </summary>
+        private bool dirty;
+
+        private float cachedValue;
+
+        private int eventIndex;
+
+        private EntityId constrainedTo;
+
+        private readonly float timeOffset;
+
+        private ConstraintFlag flags;
+
+        public bool Dirty
+        {
+            get => dirty;
+            set => dirty = value;
+        }
+        public float CachedValue
+        {
+            get => cachedValue;
+            set => cachedValue = value;
+        }
+
+        public int EventId {
+            get => eventIndex;
+            set => eventIndex = value;
+        }
+
+        public EntityId ConstrainedTo {
+            get => constrainedTo;
+            set => constrainedTo = value;
+        }
+
+        public float TimeOffset => timeOffset;
+
+        public ConstraintFlag Flags {
+            get => flags;
+            set => flags = value;
+        }
+    }
+}

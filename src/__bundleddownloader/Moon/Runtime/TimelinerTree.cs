@@ -1,0 +1,36 @@
+using System;
+using Moon;
+using Moon.Animation;
+using Moon.Core;
+using Moon.Core.Collections;
+using UnityEngine;
+using UnityEngine.Playables;
+
+namespace Moon.Timeline
+{
+	public readonly struct ConstraintsTree
+	{
+		public static ConstraintsTree CreateFor(ITimelineEntity root, ContextNode contextNode)
+		{
+			TimelineCache timelineCache = new TimelineCache(new ClipData[16], new TimelineNode[48], new TimelineEvent[48]);
+			ConstraintsTreeBuilder constraintsTreeBuilder = new ConstraintsTreeBuilder(root, contextNode, timelineCache);
+			return constraintsTreeBuilder.BuildRoot();
+		}
+
+		public ConstraintsTree(ValueTuple<ClipData[], int> clips, ValueTuple<TimelineNode[], int> nodes, ValueTuple<TimelineEvent[], int> events, NodeIndex rootNodeIndex)
+		{
+			this.Clips = clips;
+			this.Nodes = nodes;
+			this.Events = events;
+			this.RootNodeIndex = rootNodeIndex;
+		}
+
+		public readonly NodeIndex RootNodeIndex;
+
+		public readonly ValueTuple<ClipData[], int> Clips;
+
+		public readonly ValueTuple<TimelineNode[], int> Nodes;
+
+		public readonly ValueTuple<TimelineEvent[], int> Events;
+	}
+}
