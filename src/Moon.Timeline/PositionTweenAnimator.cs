@@ -58,6 +58,12 @@ namespace Moon.Timeline
 		protected Vector3 m_lastCurrentPostTweenProvider;
 		protected float m_lastTweenProviderValue;
 
+		/// <summary>The timeline and the item's start and end times in it, as of the last data synchronization.</summary>
+		protected MoonTimeline m_timeline;
+		protected (float StartTime, float EndTime) m_dataSource;
+
+		public Transform TargetTransform => TransformTarget;
+
 		protected override void OnStartPlayback()
 		{
 			SetupInitialValues();
@@ -108,6 +114,8 @@ namespace Moon.Timeline
 		public override void SynchronizeData(MoonTimeline timeline, TimelineItemRecord record)
 		{
 			base.SynchronizeData(timeline, record);
+			m_timeline = timeline;
+			m_dataSource = (timeline.GetTimelineItemStartTime(this), timeline.GetTimelineItemEndTime(this));
 
 			if (TargetTransform)
 			{

@@ -98,6 +98,18 @@ namespace Moon.Timeline
 			}
 		}
 
+		/// <summary>The gizmo point of the current tweened scale, offset from the target's position.</summary>
+		private Vector3 GetLocalPoint()
+		{
+			return TargetTransform.Value.position + m_tweenScale.Current;
+		}
+
+		/// <summary>The gizmo point of the end scale, offset from the target's position.</summary>
+		private Vector3 GetWorldPointEnd()
+		{
+			return TargetTransform.Value.position + m_currentEndScale;
+		}
+
 		public override void SynchronizeData(MoonTimeline timeline, TimelineItemRecord record)
 		{
 			base.SynchronizeData(timeline, record);

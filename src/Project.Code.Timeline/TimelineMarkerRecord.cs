@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using __Project__.Code.Objects;
 using JetBrains.Annotations;
 using Moon;
 using UnityEngine;
@@ -8,13 +7,29 @@ using UnityEngine;
 namespace Moon.Timeline
 {
 	[Serializable]
+	/// <summary>
+	/// A marker in a scope: the event <see cref="EventId"/> (its id) fired <see cref="StaticTime"/> (its preview time) seconds
+	/// after event <see cref="ConstrainedToEventId"/> of entity <see cref="ConstrainedTo"/>.
+	/// </summary>
 	public class TimelineMarkerRecord : ITimelineItemRecord, IIndeterminateLengthTimelineEntity, IEventDescriptor
 	{
+		public TimelineMarkerRecord()
+		{
+		}
+
+		public TimelineMarkerRecord(EntityId id, EntityId constrainedTo, int constrainedToEventId, float previewTime)
+		{
+			m_id = id;
+			m_constrainedToEntityId = constrainedTo;
+			m_eventId = constrainedToEventId;
+			m_previewTime = previewTime;
+		}
+
 		public EntityId ItemId
 		{
 			get
 			{
-				return default(EntityId);
+				return m_id;
 			}
 		}
 
@@ -22,10 +37,11 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return 0;
+				return m_id.Id;
 			}
 		}
 
+		/// <summary>A marker follows what it is constrained to: its time is never fixed on its own.</summary>
 		public bool IsStatic
 		{
 			get
@@ -38,7 +54,7 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return 0f;
+				return m_previewTime;
 			}
 		}
 
@@ -46,7 +62,7 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return null;
+				return Moon.Timeline.EventId.GetName(EventId);
 			}
 		}
 
@@ -54,7 +70,7 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return false;
+				return true;
 			}
 		}
 
@@ -62,7 +78,7 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return false;
+				return true;
 			}
 		}
 
@@ -70,7 +86,7 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return null;
+				return new TimelineItemConstraint(m_constrainedToEntityId, new EntityEvent(m_eventId), m_previewTime, ConstraintFlag.None);
 			}
 		}
 
@@ -78,10 +94,11 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return default(EntityId);
+				return m_constrainedToEntityId;
 			}
 			set
 			{
+				m_constrainedToEntityId = value;
 			}
 		}
 
@@ -89,13 +106,15 @@ namespace Moon.Timeline
 		{
 			get
 			{
-				return 0;
+				return m_eventId;
 			}
 			set
 			{
+				m_eventId = value;
 			}
 		}
 
+		/// <summary>A marker holds no item.</summary>
 		public ITimelineItem TimelineItem
 		{
 			get
@@ -104,18 +123,22 @@ namespace Moon.Timeline
 			}
 		}
 
+		public bool IndeterminedLength => TimelineItem is IIndeterminateLengthTimelineEntity;
+
 		public RecordType RecordType
 		{
 			get
 			{
-				return default(RecordType);
+				return RecordType.Marker;
 			}
 		}
 
+		/// <summary>A marker is one instant: its event (and its start/stop) is at its preview time after what it is constrained to.</summary>
 		public bool GetEvent(int eventId, out float time)
 		{
-			time = 0f;
-			return false;
+			var isMarkerEvent = eventId == EventId || eventId == Moon.Timeline.EventId.EntityStart || eventId == Moon.Timeline.EventId.EntityStop;
+			time = isMarkerEvent ? m_previewTime : 0f;
+			return isMarkerEvent;
 		}
 
 		[SerializeField]

@@ -36,6 +36,7 @@ namespace Moon.Timeline {
 		public static Action<ITimelineItem, ContextNode, Action> OnTimelineEventFired = (timeline, context, action) => { };
 
 		public static void NotifyTimelineEvent(ITimelineItem timeline, ContextNode context, Action action) {
+			OnTimelineEventFired(timeline, context, action);
 		}
 
 		public static void NotifyScalableAnimationTime(ScalableAnimationPlayer animationPlayer, float normalizedTime) {

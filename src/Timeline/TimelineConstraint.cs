@@ -35,6 +35,16 @@ namespace Moon.Timeline {
 			set => m_timeOffset = value;
 		}
 
+		public EntityId ConstraitedToEntityId => ConstrainedTo;
+
+		public EntityId EntityId => ConstrainedTo;
+
+		public EntityEvent Event => new EntityEvent(EventId);
+
+		public Constraint TargetAction => IConstraint.TargetActionOf(EventId);
+
+		public bool EffectsParentLength => IConstraint.EffectsParentLengthOf(this);
+
 		public void ConstrainTo(EntityId entity, float offset, int constraintType) {
 			ConstrainedTo = entity;
 			TimeOffset = offset;

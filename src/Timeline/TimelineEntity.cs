@@ -123,7 +123,29 @@ namespace Moon.Timeline {
 			set => m_playback = value;
 		}
 
-		public virtual void Do(EntityAction action) { }
+		public virtual void Do(EntityAction action) {
+			if (action == EntityAction.Start) {
+				m_canUpdate = true;
+				OnStartPlayback();
+			} else if (action == EntityAction.Stop) {
+				m_canUpdate = false;
+				OnStopPlayback();
+			} else if (action == EntityAction.Pause) {
+				m_canUpdate = false;
+				OnPausePlayback();
+			} else if (action == EntityAction.Resume) {
+				m_canUpdate = true;
+				OnResumePlayback();
+			}
+		}
+
+		/// <summary>The entity's id in its timeline.</summary>
+		public EntityId EntityId { get; set; } = EntityId.Nothing;
+
+		public ITimelineScope ITimelineEntityParent { get; set; }
+
+		/// <summary>The context the entity plays in (its timeline's).</summary>
+		public ContextNode Context => m_playback.IsValid ? m_playback.Context : null;
 
 		public virtual void MakeTimeline(ClipIndex self, ref ConstraintsTreeBuilder fn, ref ContextNode ctx) { }
 

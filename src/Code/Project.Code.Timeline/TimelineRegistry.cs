@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using __Project__.Code.Objects.Services;
 using JetBrains.Annotations;
 using Photon.Deterministic;
 using UnityEngine;

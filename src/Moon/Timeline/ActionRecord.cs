@@ -3,13 +3,13 @@ using System.Runtime.CompilerServices;
 
 namespace Moon.Timeline
 {
-    public readonly struct ActionRecord : IEquatable<ActionRecord>
+    public struct ActionRecord : IEquatable<ActionRecord>
     {
         public readonly ClipIndex ClipIndex;
         public readonly EntityAction Action;
         public readonly ScopeBitmask Scope;
-        public readonly NodeIndex SourceNodeIndex;
-        private readonly double df;
+        public NodeIndex SourceNodeIndex;
+        private double df;
 
         public ActionRecord(
             ClipIndex clipIndex,
@@ -60,6 +60,31 @@ namespace Moon.Timeline
                 $"record(COM_Action({Action}, {Scope.D1:X16}, {Scope.D2:X16}), clips.{clip.GetName()}, \"{node.ToString(false)}\", {TimeOffset:F4}, {(node.Speed >= gte ? "true" : "false")}, {(node.Speed <= leq ? "true" : "false")}),";
         }
 
+        public ActionRecordTime Time;
+        public ActionRecordType Type;
+
+        /// <summary>Timescale the record's clip runs at.</summary>
+        public double Speed;
+
+        public NodeIndex NodeIndex { get => SourceNodeIndex; set => SourceNodeIndex = value; }
+        public int OwnerClipIndex => ClipIndex;
+        public object ActionTarget => Action;
+        public object Value => Speed;
+        public bool FirstRecordOnNode => Action == EntityAction.Start;
+        public bool LastRecordOnNode => Action == EntityAction.Stop;
+
+        public void SetValues(NodeIndex nodeIndex, double speed)
+        {
+            SourceNodeIndex = nodeIndex;
+            Speed = speed;
+        }
+
+        public struct ActionRecordTime
+        {
+            public int Index;
+            public int RangeIndex;
+        }
+
         public bool Equals(ActionRecord other)
         {
             return ClipIndex == other.ClipIndex && Action == other.Action && Scope.Equals(other.Scope) && SourceNodeIndex == other.SourceNodeIndex && TimeOffset == other.TimeOffset;
@@ -70,6 +95,6 @@ namespace Moon.Timeline
             return System.HashCode.Combine(ClipIndex, (int)Action, Scope.GetHashCode(), SourceNodeIndex, TimeOffset);
         }
 
-        public double TimeOffset { [MethodImpl(MethodImplOptions.AggressiveInlining)] readonly get => df; [MethodImpl(MethodImplOptions.AggressiveInlining)] set {} }
+        public double TimeOffset { [MethodImpl(MethodImplOptions.AggressiveInlining)] readonly get => df; [MethodImpl(MethodImplOptions.AggressiveInlining)] set => df = value; }
     }
 }

@@ -116,6 +116,82 @@ namespace Moon.Timeline
 
         public void Reset()
         {
+            Def = null;
+            Context = null;
+            ItemRef = null;
+            IsGroup = false;
+            Container = Dedup = ClipIndex.Invalid;
+            Timescale = 1.0;
+            Duration = double.PositiveInfinity;
+            Cause = default;
+            FirstEventIndex = EventIndex.Invalid;
+            ReadBuffer.Reset();
+            ReadFlag.Reset();
+        }
+
+        public ClipDef Def;
+        public ClipIndex Container;
+        public ClipIndex Dedup;
+        public double Timescale = 1.0;
+        public double Duration = double.PositiveInfinity;
+        public ClipConstraintCause Cause;
+        public NodeIndex DonorNode;
+        public NodeIndex SubIndex;
+        public ClipTime Time;
+        public ResettableBuffer ReadBuffer = new();
+        public ResettableBuffer ReadFlag = new();
+        internal TimelineEvent[] m_events;
+
+        public ClipIndex ThisIndex => Index;
+        public NodeIndex EndNodeIndex { get => StopNodeIndex; set => StopNodeIndex = value; }
+        public NodeIndex _NodeIndex => StartNodeIndex;
+        public ContextNode Context { get => SolutionContext; set => SolutionContext = value; }
+        public Parent<ITimelineEntity> Parent => new(ItemRef?.Value as ITimelineEntity, EntityId);
+
+        public static ClipData Create() => new();
+
+        public bool TryGetEvent(EntityEvent evt, out EventIndex eventIndex)
+        {
+            if (m_events != null)
+                return TryGetEvent(evt, m_events, out eventIndex);
+            eventIndex = EventIndex.Invalid;
+            return false;
+        }
+
+        public ClipData WithTimescale(float timescale)
+        {
+            StaticTimescale = timescale;
+            Timescale = timescale;
+            return this;
+        }
+
+        public void Dispose()
+        {
+            Reset();
+            ConstraintsTreeBuilder.S_ClipDataCache.Release(this);
+        }
+
+        public struct ClipTime
+        {
+            /// <summary>Clip whose start this clip's time counts from.</summary>
+            public ClipIndex ConstraintBase;
+        }
+
+        /// <summary>Scratch values a clip gathers while it is read; emptied when the clip is (re)used.</summary>
+        public sealed class ResettableBuffer
+        {
+            public readonly System.Collections.Generic.List<double> Values = new();
+
+            public void Reset() => Values.Clear();
+        }
+    }
+
+    public static class ClipDataExtensions
+    {
+        extension(ClipData clip)
+        {
+            /// <summary>True for no clip: the queries return null when nothing matches.</summary>
+            public bool IsNull => clip is null;
         }
     }
 }

@@ -52,7 +52,7 @@ public readonly struct PlaybackHandle
 
 
   public double GetTimescale() =>
-    IsValid ? Playback.Timescale[ClipIndex] : 0;
+    IsValid ? Playback.Timescale : 0;
 
 
   public bool IsClipPaused() =>
@@ -100,6 +100,37 @@ public readonly struct PlaybackHandle
   {
     if (!IsValid) return -1;
     return Playback.StartTime[ClipIndex];
+  }
+
+
+  public float Playhead => GetLocalTimeF();
+
+
+  public PlaybackScope RunningScope => m_playback?.Timeline as PlaybackScope;
+
+
+  public PlaybackTimeline Timeline => new(m_playback?.Timeline);
+
+
+  /// <summary>Part of the clip played so far, from 0 to 1 (0 while its length is unknown).</summary>
+  public float normalizedTime
+  {
+    get
+    {
+      if (!IsValid) return 0f;
+      var clip = new TimelineClip(m_playback, ClipIndex);
+      return clip.IsInfinite || clip.Duration <= 0 ? 0f : (float)System.Math.Clamp(clip.Play.LocalTime / clip.Duration, 0, 1);
+    }
+  }
+
+
+  public readonly struct PlaybackTimeline
+  {
+    readonly ITimelineEntity m_timeline;
+
+    public PlaybackTimeline(ITimelineEntity timeline) => m_timeline = timeline;
+
+    public string FullAddress => m_timeline?.Name ?? string.Empty;
   }
 
 }

@@ -50,6 +50,12 @@ namespace Moon.Timeline
         {
             return System.HashCode.Combine(D1, D2);
         }
+
+        public static bool operator ==(ScopeBitmask lhs, ScopeBitmask rhs) => lhs.Equals(rhs);
+        public static bool operator !=(ScopeBitmask lhs, ScopeBitmask rhs) => !lhs.Equals(rhs);
+
+        /// <summary>The low 64 scopes from an int mask (<c>0</c> is no scope).</summary>
+        public static implicit operator ScopeBitmask(int mask) => new((ulong)(uint)mask, 0ul);
     }
 
     public readonly struct ScopeBitmaskTracker(ScopeBitmask initial)

@@ -63,5 +63,10 @@ namespace Moon.Timeline
         }
 
         public bool IsReadOnly => (Flags & ConstraintFlag.ReadOnlyTimelineTime) != 0;
+
+        /// <summary>Scopes the constraint applies in.</summary>
+        public ScopeBitmask ConstraintScope { get; init; }
+
+        public TimelineItemConstraint WithConstraintScope(ScopeBitmask scope) => this with { ConstraintScope = scope };
     }
 }

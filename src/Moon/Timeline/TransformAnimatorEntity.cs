@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using Il2CppDummyDll;
 using UnityEngine;
-using UnityEngine.Events;
 
 namespace Moon.Timeline
 {
@@ -11,6 +10,11 @@ namespace Moon.Timeline
 		[Token(Token = "0x400013A")]
 		[FieldOffset(Offset = "0x58")]
 		public bool AnimateDynamicBody;
+
+		/// <summary>Which parts of the target's local transform this animator writes.</summary>
+		public bool AlterPosition = true;
+		public bool AlterRotation = true;
+		public bool AlterScale = true;
 
 		[Token(Token = "0x400013B")]
 		[FieldOffset(Offset = "0x60")]

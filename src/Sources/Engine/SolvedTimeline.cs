@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using JetBrains.Annotations;
 using Moon;
-using Moon.Collections;
-using Moon.Components;
-using Moon.Coordination;
-using Moon.Utils;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 
@@ -161,23 +157,23 @@ namespace Moon.Timeline
 		public ClipIndex                   PlayingClipsHead;
 		public bool                        IsPreview;
 		
-		private readonly ClipData[]        m_clips;
-		private readonly int               m_clipCount;
+		private ClipData[]        m_clips;
+		private int               m_clipCount;
 
-		private readonly TimelineNode[]    m_nodes;
-		private readonly int               m_nodeCount;
+		private TimelineNode[]    m_nodes;
+		private int               m_nodeCount;
 		
-		private readonly TimelineEvent[]   m_events;
-		private readonly int               m_eventCount;
+		private TimelineEvent[]   m_events;
+		private int               m_eventCount;
 
-		private readonly SolutionContext            m_solutionContext;
+		private SolutionContext            m_solutionContext;
 
 		private bool m_handlesCleared;
 		private bool m_flagReserved;
 		public static bool FakeApproximation;
 
 		public Span<ClipData>       Clips  => new(m_clips, 0, m_clipCount);
-		private Span<TimelineNode>  Nodes  => new(m_nodes, 0, m_nodeCount);
+		internal Span<TimelineNode>  Nodes  => new(m_nodes, 0, m_nodeCount);
 		public Span<TimelineEvent>  Events => new(m_events, 0, m_eventCount);
 
 		public bool IsConcluded
@@ -245,11 +241,12 @@ namespace Moon.Timeline
 				Debug.LogError("Expected the root to be at index zero!");
 
 			solution.Key = solution.Key.MakeRef(solution);
+			solution.Load(root.Tree, context);
 
 			return solution;
 		}
 
-		public ClipData this[ClipIndex i] => ClipIndex.IsValid(i) ? this.m_clips[i] : null;
+		public ClipData this[ClipIndex i] => i.IsValid ? this.m_clips[i] : null;
 		
 		public Queries  Query => new(this);
 
@@ -278,7 +275,7 @@ namespace Moon.Timeline
 
 		public bool IsTimelinePlayingOrPaused()
 		{
-			return !this.IsPaused || this.TotalClipsPlaying > 0;
+			return this.IsTimelinePlaying() || this.IsTimelinePaused();
 		}
 
 		/// <summary>

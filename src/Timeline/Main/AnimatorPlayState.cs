@@ -5,6 +5,7 @@ namespace Moon.Timeline
 		Stopped,
 		Playing,
 		Paused,
-		None
+		None,
+		Unknown
 	}
 }

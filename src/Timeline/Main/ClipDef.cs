@@ -53,4 +53,34 @@ namespace Moon.Timeline
 		Recording,
 		PreviewUtility
 	}
+
+	/// <summary>
+	/// How a clip is made: the item it plays, its id in its timeline and the constraints on its start and end.
+	/// </summary>
+	public class ClipDef
+	{
+		public readonly ITimelineItem Content;
+		public readonly EntityId EntityId;
+		public readonly MoonReference<ITimelineItem> Item;
+		public readonly TimelineItemConstraint StartConstraint;
+		public readonly TimelineItemConstraint EndConstraint;
+		public readonly ContextNode Context;
+		public int ExpectedStops = 1;
+		public double EstimatedTimescale = 1.0;
+		public bool IsInterruptibleGroup;
+		public bool IsGlobalMaxTimeGroup;
+		public bool HasCustomGroupContentEnd;
+
+		public ClipDef(ITimelineItem content, EntityId entityId, TimelineItemConstraint startConstraint, TimelineItemConstraint endConstraint, ContextNode context = null)
+		{
+			Content = content;
+			EntityId = entityId;
+			Item = new MoonReference<ITimelineItem>(content);
+			StartConstraint = startConstraint;
+			EndConstraint = endConstraint;
+			Context = context;
+		}
+
+		public EntityId Id => EntityId;
+	}
 }

@@ -6,7 +6,26 @@ namespace Moon.Timeline
 	{
 		Start,
 		End,
-		Marker
+		Marker,
+		Animation,
+		Gameplay,
+		Multimedia,
+		Position,
+		Shader
+	}
+
+	public static class ConstraintEventIdExtensions
+	{
+		extension(Constraint constraint)
+		{
+			/// <summary>The event of an entity that a constraint kind stands for: Start -> EntityStart, End -> EntityStop, -1 for kinds without one.</summary>
+			public int EventId => constraint switch
+			{
+				Constraint.Start => Moon.Timeline.EventId.EntityStart,
+				Constraint.End => Moon.Timeline.EventId.EntityStop,
+				_ => -1
+			};
+		}
 	}
 
 	[Flags]
@@ -15,6 +34,10 @@ namespace Moon.Timeline
 		None = 0,
 		Pad = 1,
 		Overhang = 2,
-		Readonly = 4
+		Readonly = 4,
+		Absolute = 8,
+		Custom = 16,
+		HasOverrideDuration = 32,
+		ReadOnlyTimelineTime = 64
 	}
 }

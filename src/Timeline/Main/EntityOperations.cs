@@ -4,6 +4,7 @@ namespace Moon.Timeline
 	{
 		PerformNormally,
 		AllowWithCustomHandling,
-		WontAllow
+		WontAllow,
+		Allowed = PerformNormally
 	}
 }

@@ -7,6 +7,7 @@ namespace Moon.Timeline
 		EntityId ItemId { get; }
 		RecordType RecordType { get; }
 		ITimelineItem TimelineItem { get; }
+		bool IndeterminedLength { get; }
 		bool GetEvent(int eventId, out float time);
 	}
 

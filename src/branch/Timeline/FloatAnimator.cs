@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace Moon.Timeline;
@@ -10,6 +11,11 @@ public class FloatAnimator : TimelineEntity, IDynamicDataProvider, IMoonTypeReso
 
     [DynamicDataExport(0)] public float CurrentValue => Curve.Evaluate(Time);
     public float Time => TickToSeconds(CurrentTime);
+
+    /// <summary>The entity's local time in its playback, in ticks (0 outside a playback).</summary>
+    public long CurrentTime => (long)(Math.Clamp(PlaybackHandle.GetLocalTime(), 0.0, long.MaxValue / TimeSpan.TicksPerSecond) * TimeSpan.TicksPerSecond);
+
+    public float TickToSeconds(long ticks) => (float)((double)ticks / TimeSpan.TicksPerSecond);
 
     public IMoonTypeResolver GetResolverForType<T>() => null;
 

@@ -64,6 +64,27 @@ public class LightIntensityAnimator : TimelineEntity, ITimelineGroup, ITimelineE
             target.Light.intensity = target.OriginalIntensity;
     }
 
+    /// <summary>Restarts the curve's time.</summary>
+    public void Reset()
+    {
+        m_time = 0f;
+    }
+
+    /// <summary>Adds the targets and the Lights below them, with their intensity at that frame.</summary>
+    private void InternalFetchRecurse(ClipEntity frame, Light[] targets)
+    {
+        if (targets == null)
+            return;
+        foreach (var target in targets)
+        {
+            if (target == null)
+                continue;
+            foreach (var found in target.GetComponentsInChildren<Light>(true))
+                if (!LightAnimTargets.Exists(t => t.Light == found))
+                    LightAnimTargets.Add(new LightAnimTarget { Light = found, OriginalIntensity = found.intensity });
+        }
+    }
+
     public bool HasCustomContentEnd(ContextNode ctx) => true;
 
     public string GetName()

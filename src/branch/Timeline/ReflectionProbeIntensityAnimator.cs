@@ -65,6 +65,27 @@ public class ReflectionProbeIntensityAnimator : TimelineEntity, ITimelineGroup, 
             target.Probe.intensity = target.OriginalIntensity;
     }
 
+    /// <summary>Restarts the curve's time.</summary>
+    public void Reset()
+    {
+        m_time = 0f;
+    }
+
+    /// <summary>Adds the targets and the ReflectionProbes below them, with their intensity at that frame.</summary>
+    private void InternalFetchRecurse(ClipEntity frame, ReflectionProbe[] targets)
+    {
+        if (targets == null)
+            return;
+        foreach (var target in targets)
+        {
+            if (target == null)
+                continue;
+            foreach (var found in target.GetComponentsInChildren<ReflectionProbe>(true))
+                if (!ProbeAnimTargets.Exists(t => t.Probe == found))
+                    ProbeAnimTargets.Add(new ProbeAnimTarget { Probe = found, OriginalIntensity = found.intensity });
+        }
+    }
+
     public bool HasCustomContentEnd(ContextNode ctx) => true;
 
     public string GetName()

@@ -24,5 +24,7 @@ public class WaitForKeyTimelineEntity : TimelineEntity, IIndeterminateLengthTime
 
     public override void OnUpdateEntity(float deltaTime)
     {
+        if (Input.GetKeyDown(Key))
+            PostContentEnd();
     }
 }

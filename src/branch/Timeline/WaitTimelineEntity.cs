@@ -8,6 +8,7 @@ public class WaitTimelineEntity : TimelineEntity
 
     protected override void OnStartPlayback()
     {
+        m_time = 0f;
     }
 
     protected override void OnStopPlayback()
@@ -24,5 +25,6 @@ public class WaitTimelineEntity : TimelineEntity
 
     public override void OnUpdateEntity(float deltaTime)
     {
+        m_time += deltaTime;
     }
 }

@@ -128,6 +128,21 @@ namespace Moon
 
         public float AnimationOriginalDuration => LoadedAnimationData.Length;
 
+        private float m_currentNormalizedTime;
+
+        /// <summary>The animation the player has loaded to play.</summary>
+        public MoonAnimation LoadedAnimationData => EffectiveAnimation;
+
+        public void SetCurrentNormalizedTime(float normalizedTime)
+        {
+            m_currentNormalizedTime = Math.Clamp(normalizedTime, 0f, 1f);
+        }
+
+        public float GetSnappedNormalizedTime()
+        {
+            return SnapNormalizedTime(m_currentNormalizedTime);
+        }
+
         protected override void OnValidate()
         {
         }

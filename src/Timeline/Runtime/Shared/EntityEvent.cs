@@ -58,3 +58,47 @@ namespace Moon.Timeline
         }
     }
 }
+
+namespace Moon.Timeline
+{
+    /// <summary>
+    /// Names of the standard event ids below <see cref="EventId.SectionEventIdsStart"/>.
+    /// </summary>
+    public enum EntityEventId
+    {
+        EntityStart = EventId.EntityStart,
+        EntityStop = EventId.EntityStop,
+        ParentEnd = EventId.ParentEnd,
+        LastChildStop = EventId.LastChildStop,
+        EntityFinish = EventId.EntityFinish,
+        RequireRootScopeStopCallback = EventId.RequireRootScopeStopCallback
+    }
+
+    /// <summary>
+    /// An event of an entity, by its event id (see <see cref="EventId"/>).
+    /// </summary>
+    [System.Serializable]
+    public readonly struct EntityEvent : System.IEquatable<EntityEvent>
+    {
+        public readonly int Value;
+
+        public EntityEvent(int eventId) => Value = eventId;
+
+        public static EntityEvent Start => new(EventId.EntityStart);
+        public static EntityEvent End => new(EventId.EntityStop);
+        public static EntityEvent ContentEnd => new(EventId.ContentEnd);
+
+        public EntityId Id => new(Value);
+
+        /// <summary>True when this event's bit is set in a mask of event ids.</summary>
+        public bool IsSetIn(int events) => Value is >= 0 and < 32 && (events & (1 << Value)) != 0;
+
+        public bool Equals(EntityEvent other) => Value == other.Value;
+        public override bool Equals(object obj) => obj is EntityEvent other && Equals(other);
+        public override int GetHashCode() => Value;
+        public override string ToString() => EventId.GetName(Value);
+
+        public static bool operator ==(EntityEvent lhs, EntityEvent rhs) => lhs.Value == rhs.Value;
+        public static bool operator !=(EntityEvent lhs, EntityEvent rhs) => lhs.Value != rhs.Value;
+    }
+}

@@ -6,7 +6,7 @@ namespace Moon.Timeline
     public struct EntityId : IEquatable<EntityId>
     {
         [UnityEngine.SerializeField]
-        private int Id;
+        public int Id;
 
         /// <summary>
         /// 相対参照用定数
@@ -20,6 +20,10 @@ namespace Moon.Timeline
         /// 相対参照用定数
         /// </summary>
         public const int SelfConst = -3;
+        /// <summary>
+        /// The end of the parent entity (see NodeIndex.NodeEntity_ParentEnd)
+        /// </summary>
+        public const int ParentEndConst = -4;
 
         public EntityId(int id)
         {
@@ -77,6 +81,11 @@ namespace Moon.Timeline
         /// </summary>
         public static EntityId Self => new(SelfConst);
 
+        public static EntityId Invalid => Nothing;
+        public static EntityId NewNull => Nothing;
+
+        public readonly EntityIdOf<T> Get<T>() => new(this);
+
         public static EntityId From(int id)
         {
             return new(id);
@@ -89,6 +98,7 @@ namespace Moon.Timeline
                 case ParentConst: return "<parent-1>";
                 case NothingConst: return "<none-2>";
                 case SelfConst: return "<self-3>";
+                case ParentEndConst: return "<parent-end-4>";
                 default: return Id.ToString();
             }
         }

@@ -15,7 +15,8 @@ namespace Moon.Timeline
 
         public EventDescriptorSet Add(IEventDescriptor descriptor)
         {
-            m_ids.Add(descriptor.EventId);
+            if (!m_ids.Add(descriptor.EventId))
+                throw new InvalidOperationException("duplicated event registration");
             m_descriptors.Add(descriptor);
             return this;
         }

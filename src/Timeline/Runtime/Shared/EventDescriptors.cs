@@ -24,6 +24,21 @@ namespace Moon.Timeline
         public bool IsConstrainable => m_isConstrainable;
         public bool IsDeletable => m_isDeletable;
         public TimelineItemConstraint? InternalConstraint => null;
+
+        private StaticEventDescriptor(int eventId, float staticTime, string name)
+        {
+            m_evtId = eventId;
+            m_staticTime = staticTime;
+            m_name = name;
+            m_isConstrainable = true;
+        }
+
+        /// <summary>An event fired <paramref name="time"/> seconds after its entity starts, named after the enum value.</summary>
+        public static StaticEventDescriptor New<TEnum>(TEnum evt, float time) where TEnum : struct, System.Enum
+            => new StaticEventDescriptor(evt.GetHashCode(), time, evt.ToString());
+
+        public static StaticEventDescriptor New(int eventId, float time, string name)
+            => new StaticEventDescriptor(eventId, time, name ?? Moon.Timeline.EventId.GetName(eventId));
     }
 
     public static class EventDescritorHelpers

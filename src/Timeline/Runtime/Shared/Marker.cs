@@ -21,7 +21,24 @@ namespace Moon.Timeline
             set { m_previewTime = value; }
         }
 
-        public void Do(EntityAction action) { }
+        public EntityId EntityId { get => m_entityId; set => m_entityId = value; }
+
+        public ITimelineScope ITimelineEntityParent
+        {
+            get => m_entityParent?.Value;
+            set => m_entityParent = new MoonReference<ITimelineScope>(value);
+        }
+
+        /// <summary>Whether the marker has been passed (stopped) since it last started.</summary>
+        public bool IsFinished => m_isFinished == true;
+
+        public void Do(EntityAction action)
+        {
+            if (action == EntityAction.Start)
+                m_isFinished = false;
+            else if (action == EntityAction.Stop)
+                m_isFinished = true;
+        }
         private PlaybackHandle m_playback;
 
         public PlaybackHandle PlaybackHandle
@@ -30,7 +47,7 @@ namespace Moon.Timeline
             set => m_playback = value;
         }
 
-        public int Hash => m_hash;
+        public int Hash => m_hash != 0 ? m_hash : (m_hash = System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this));
         public string Name => GetType().Name;
         public string VeryExpensiveFullNameDontUseForAnythingOtherThanDebugPlease => GetType().Name;
 

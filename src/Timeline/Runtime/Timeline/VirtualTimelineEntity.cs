@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Animation;
-using Moon.Camera.PostProcessingModifiers;
 using Moon.Timeline;
 using Moon.Timeline.Constraints;
 using UnityEngine;
@@ -9,7 +7,7 @@ using Random = System.Random;
 
 namespace Moon.Timeline
 {
-    public class VirtualMoonTimeline : ITimelineScope, IItemsProvider<ITimelineItemRecord>,ITimelineItemWithBallsOfSteel
+    public class VirtualMoonTimeline : PlaybackScope, ITimelineScope, IItemsProvider<ITimelineItemRecord>,ITimelineItemWithBallsOfSteel
     {
         #region Data
 
@@ -43,13 +41,22 @@ namespace Moon.Timeline
         /// </summary>
         public float           CurrentTime => PlaybackHandle.normalizedTime;
 
-        public IConstraint StartConstraint => null;
+        public IConstraint StartConstraint => ITimelineEntityParent?.GetConstraintForEntity(EntityId, Constraint.Start);
 
-        public IConstraint EndConstraint => null;
+        public IConstraint EndConstraint => ITimelineEntityParent?.GetConstraintForEntity(EntityId, Constraint.End);
 
-        public ITimelineItem TimelineItem => null;
+        public ITimelineItem TimelineItem => this;
 
-        public EntityId EntityId => default;
+        /// <summary>This timeline's id in the scope that holds it (<see cref="EntityId.Nothing"/> when none does).</summary>
+        public EntityId EntityId { get; set; } = EntityId.NewNull;
+
+        public EntityId Id => EntityId;
+
+        /// <summary>The scope holding this timeline as a child.</summary>
+        public ITimelineScope ITimelineEntityParent { get; set; }
+
+        /// <summary>A virtual timeline has no object of its own: it lives on its parent's.</summary>
+        public object ScopeData => ITimelineEntityParent?.ScopeData;
 
         public int ConstrainedEntitiesCount => constraintMetaDatas.Count;
         
@@ -84,7 +91,7 @@ namespace Moon.Timeline
 
         public bool HasEntity(EntityId entityId)
         {
-            return true;
+            return (uint)entityId.Id < (uint)entityRecords.Count && entityRecords[entityId.Id] != null;
         }
 
         public bool HasFinished(int eventId)
@@ -121,6 +128,8 @@ namespace Moon.Timeline
             
             // And the order it happened
             entity.EntityId = new EntityId((ushort)entityRecords.Count);
+            timelineItem.EntityId = entity.EntityId;
+            timelineItem.ITimelineEntityParent = this;
 
             // This is technically the only "valid" source of entity id
             entityRecords.Add(entity);
@@ -138,6 +147,7 @@ namespace Moon.Timeline
             var instance = new VirtualMoonTimeline();
 
             instance.m_name = name;
+            AddChild(instance);
             ContainerBuilder<VirtualMoonTimeline>.Build(entityToContraintStartTo, instance);
             return instance;
         }
@@ -153,6 +163,8 @@ namespace Moon.Timeline
         public EntityId GetEntityConstrainedTo(EntityId entityId, Constraint constraint)
         {
             var record = GetTimelineItemRecordForSafe(entityId);
+            if (record == null)
+                return EntityId.NewNull;
             var etConstraints = record.Constraints;
             for (int i = 0, length = etConstraints.Count; i < length; ++i)
             {
@@ -199,7 +211,7 @@ namespace Moon.Timeline
         
         #region Child Entities
 
-        public ITimelineScope GetITimelineEntityParent => null;
+        public ITimelineScope GetITimelineEntityParent => ITimelineEntityParent;
 
 
         #endregion
@@ -213,6 +225,22 @@ namespace Moon.Timeline
         protected virtual EntityOperationPermit OnBeforeRemoveChild(ITimelineItem timelineItem) { return RemoveChildPermit; }
         
         protected virtual void CustomRemoveChild(EntityId id, ITimelineItem timelineItem) { }
+
+        /// <summary>Removes a child as <see cref="OnBeforeRemoveChild"/> permits: not at all, normally, or after the custom handling.</summary>
+        public void RemoveChild(EntityId id)
+        {
+            var timelineItem = GetTimelineItemRecordForSafe(id)?.Entity;
+            var permit = OnBeforeRemoveChild(timelineItem);
+            if (timelineItem == null || permit == EntityOperationPermit.WontAllow)
+                return;
+
+            if (permit == EntityOperationPermit.AllowWithCustomHandling)
+            {
+                OnChildRemoveCustomHandling?.Invoke(id, timelineItem);
+                CustomRemoveChild(id, timelineItem);
+            }
+            RemoveChildNormally(id);
+        }
         
         /// <summary>
         /// Common logic to both source generated and custom remove logics:
@@ -345,7 +373,7 @@ namespace Moon.Timeline
 
                             if (entity is VirtualMoonTimeline entityEditorContainer)
                             {
-                                entityEditorContainer.PostEvent(scope, entityId, eventId);
+                                entityEditorContainer.PostEvent(scope, EntityId.Parent, eventId); // its children wait on it as their parent
                             }
                         }
 
@@ -421,14 +449,14 @@ namespace Moon.Timeline
         }
 
         #region IList
-        public TimelineItemRecord GetTimelineItemRecordFor(EntityId entityId)
+        public override TimelineItemRecord GetTimelineItemRecordFor(EntityId entityId)
         {
             return entityRecords[entityId.Id];
         }
 
         public TimelineItemRecord GetTimelineItemRecordForSafe(EntityId entityId)
         {
-            var item = entityRecords[entityId.Id];
+            var item = (uint)entityId.Id < (uint)entityRecords.Count ? entityRecords[entityId.Id] : null;
             if (item == null)
             {
                 Debug.LogError("Couldn't find entity record " + entityId);

@@ -1,8 +1,5 @@
 using System;
 using Moon;
-using Moon.Animation;
-using Moon.Core;
-using Moon.Core.Collections;
 using UnityEngine;
 
 namespace Moon.Timeline

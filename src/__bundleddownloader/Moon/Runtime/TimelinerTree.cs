@@ -1,10 +1,6 @@
 using System;
 using Moon;
-using Moon.Animation;
-using Moon.Core;
-using Moon.Core.Collections;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace Moon.Timeline
 {
@@ -15,6 +11,12 @@ namespace Moon.Timeline
 			TimelineCache timelineCache = new TimelineCache(new ClipData[16], new TimelineNode[48], new TimelineEvent[48]);
 			ConstraintsTreeBuilder constraintsTreeBuilder = new ConstraintsTreeBuilder(root, contextNode, timelineCache);
 			return constraintsTreeBuilder.BuildRoot();
+		}
+
+		/// <summary>Builds the tree of a timeline into the given buffers.</summary>
+		public ConstraintsTree(bool isDuplicateBuild, ITimelineEntity root, ContextNode contextNode, ClipData[] clips, TimelineNode[] nodes, TimelineEvent[] events)
+		{
+			this = new ConstraintsTreeBuilder(root, contextNode, new TimelineCache(clips, nodes, events)).BuildRoot();
 		}
 
 		public ConstraintsTree(ValueTuple<ClipData[], int> clips, ValueTuple<TimelineNode[], int> nodes, ValueTuple<TimelineEvent[], int> events, NodeIndex rootNodeIndex)

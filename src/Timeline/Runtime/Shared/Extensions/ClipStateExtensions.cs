@@ -57,5 +57,11 @@ namespace Moon.Timeline
         public ClipIndex PrevPlayingClip;
         public bool IsActive;
         public AnimatorPlayState Status;
+        public ClipData Data;
+        public object Node;
+        /// <summary>Next clip in the solution's list of playing clips.</summary>
+        public ClipIndex PlayingIndex;
+
+        public AnimatorPlayState _Status => Status;
     }
 }

@@ -11,8 +11,8 @@ namespace Moon.Timeline
         {
             switch (item)
             {
-                case ITimelineEntity entity: return entity.Component;
                 case ITimelineScope scope: return scope.ScopeData as UnityEngine.Object;
+                case ITimelineEntity entity: return entity.Component;
                 case ApplicationTrack app: return app;
                 default: return null;
             }

@@ -76,6 +76,13 @@ namespace Moon.Timeline
 
         private ResolveConflict m_resolveConflict = ResolveConflict.PickLast;
 
+        public AutoFillOnCreationAttribute() { }
+
+        public AutoFillOnCreationAttribute(ResolveConflict resolveConflict)
+        {
+            m_resolveConflict = resolveConflict;
+        }
+
         /// <summary>
         /// 引数の Object 配列内の OwnerType のインスタンスを取得します (なかったら null)
         /// </summary>
@@ -118,9 +125,11 @@ namespace Moon.Timeline
                 return;
 
             var objects = owner.GetFilteredTargets()!;
-            var value = attr.FindObjectOfType(objects, field.FieldType);
+            // MoonReference<T> fields are filled with a reference to the T found
+            var isReference = field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(MoonReference<>);
+            var value = attr.FindObjectOfType(objects, isReference ? field.FieldType.GetGenericArguments()[0] : field.FieldType);
             if (value is not null)
-                field.SetValue(owner, value);
+                field.SetValue(owner, isReference ? Activator.CreateInstance(field.FieldType, value) : value);
             else
                 Log.Error($"{owner.GetType().Name} ({ ((MonoBehaviour)owner).gameObject.ExpensiveFullName() }) に対して、 AutoFillOnCreation の要求を満たせませんでした。{(objects.Count == 0 ? " TimelinePreview をアタッチし直してから、やり直してください" : "")}");
 

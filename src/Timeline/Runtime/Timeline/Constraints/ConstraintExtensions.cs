@@ -9,17 +9,17 @@ namespace Moon.Timeline.Constraints
             float pickedTime = 0;
 
             var container = scope as PlaybackScope;
-            if (container == scope.PlaybackHandle.RunningScope)
+            if (container != null && container == scope.PlaybackHandle.RunningScope)
             {
                 pickedTime = scope.PlaybackHandle.Playhead;
             }
             else if (container != null)
             {
-                pickedTime = container.GetTimelineItemRecordFor(id).GetEventIdTime(eventId);
+                pickedTime = container.GetTimelineItemRecordFor(id)?.GetEventIdTime(eventId) ?? float.NaN;
             }
             else
             {
-                pickedTime = scope.GetTimelineItemRecordFor(id).GetEventIdTime(eventId);
+                pickedTime = scope.GetTimelineItemRecordFor(id)?.GetEventIdTime(eventId) ?? float.NaN;
             }
 
             return pickedTime;

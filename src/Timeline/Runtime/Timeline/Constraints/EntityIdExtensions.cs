@@ -1,6 +1,5 @@
 using Moon.Timeline.Constraints;
 using Moon.Timeline;
-using UnityEngine.Assertions;
 
 namespace Moon.Timeline.Constraints
 {

@@ -1,9 +1,5 @@
 using Moon;
-using Moon.Animation;
-using Moon.Core;
-using Moon.Core.Collections;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace Moon.Timeline
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Buffers;
-using Moon.Threading;
 using UnityEngine;
 
 namespace Moon.Timeline
@@ -20,6 +19,7 @@ namespace Moon.Timeline
 		protected override void Initialize(ClipData item, ClipInitArgs args)
 		{
 			var (index, startNode, stopNode, def, _) = args;
+			item.Reinitialize(index, startNode, stopNode, def, args.RuntimeId);
 			item.Index = index;
 			item.StartNodeIndex = startNode;
 			item.EndNodeIndex = stopNode;

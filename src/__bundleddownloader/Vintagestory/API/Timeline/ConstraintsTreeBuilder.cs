@@ -3,14 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using Moon;
-using Moon.Animation;
-using Moon.Core;
-using Moon.Core.Collections;
-using Moon.Interactions;
-using Moon.Threading;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.Pool;
 
 namespace Moon.Timeline
 {
@@ -143,6 +136,8 @@ namespace Moon.Timeline
 				this.IncrementNodeCount();
 				endNodeIndex = (NodeIndex)this.m_nodeCount;
 				this.IncrementNodeCount();
+				this.m_cache.NodesBuffer[startNodeIndex] = new TimelineNode(startNodeIndex, clipIndex, EntityAction.Start, parent) { Kind = TimelineNodeKind.Start };
+				this.m_cache.NodesBuffer[endNodeIndex] = new TimelineNode(endNodeIndex, clipIndex, EntityAction.Stop, parent) { Kind = TimelineNodeKind.Stop, StartNode = startNodeIndex };
 				if (this.m_dedupTempDic != null)
 				{
 					this.m_dedupTempDic[def.Content] = clipIndex;
@@ -153,6 +148,7 @@ namespace Moon.Timeline
 			clipData.Container = parent;
 			clipData.Context = context;
 			clipData.Timescale = 1f;
+			clipData.m_events = this.m_cache.EventsBuffer;
 			clipsBuffer[clipIndex] = clipData;
 			return clipIndex;
 		}
@@ -164,6 +160,9 @@ namespace Moon.Timeline
 			this.IncrementNodeCount();
 			nodesBuffer[nodeIndex] = new TimelineNode
 			{
+				Index = nodeIndex,
+				Kind = TimelineNodeKind.Event,
+				StartNode = this.m_cache.ClipsBuffer[clip].StartNodeIndex,
 				Action = action,
 				Clip = clip,
 				Container = container,
@@ -189,11 +188,15 @@ namespace Moon.Timeline
 			this.IncrementEventCount();
 			this.m_cache.EventsBuffer[eventIndex] = new TimelineEvent
 			{
+				Index = eventIndex,
+				SourceClipIndex = sourceClipIndex,
+				NextAssociatedIndex = clipData.FirstEventIndex,
 				Advanced = RuntimeEvents.CreateRawNotRunning(evt),
 				Event = evt,
 				EventStart = eventStart,
 				EventEnd = eventEnd
 			};
+			clipData.FirstEventIndex = eventIndex;
 			if (internalConstraint != null)
 			{
 				this.m_cache.EventsBuffer[eventIndex].Constraint = internalConstraint.GetValueOrDefault();

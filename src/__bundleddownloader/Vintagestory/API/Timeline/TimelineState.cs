@@ -1,7 +1,4 @@
 using Moon;
-using Moon.Animation;
-using Moon.Core;
-using Moon.Core.Collections;
 using UnityEngine;
 
 namespace Moon.Timeline

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using Moon;
-using Moon.Animation;
-using Moon.Core;
-using Moon.Core.Collections;
 using UnityEngine;
-using UnityEngine.Playables;
 
 namespace Moon.Timeline
 {

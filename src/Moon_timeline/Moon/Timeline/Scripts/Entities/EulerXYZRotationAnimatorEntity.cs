@@ -1,6 +1,4 @@
 using System;
-using Moon.Animation;
-using Moon.Core.Attributes;
 using UnityEngine;
 
 namespace Moon.Timeline
@@ -28,6 +26,26 @@ namespace Moon.Timeline
 		private int m_fromStateGuid;
 		[SerializeField, HideInInspector]
 		private int m_toStateGuid;
+
+		/// <summary>The entity's local time in its playback, in seconds (0 outside a playback).</summary>
+		public float Time => Math.Max(0f, PlaybackHandle.GetLocalTimeF());
+
+		/// <summary>
+		/// The keyed portion of a rotation curve: the time of its first key and the span to its last key, which a
+		/// normalized value maps onto. False when the curve has no span (null, fewer than two keys).
+		/// </summary>
+		public static bool fix_angle_portion(AnimationCurve curve, ref float timeStart, ref float timeEnd)
+		{
+			if (curve == null || curve.length < 2)
+			{
+				return false;
+			}
+
+			Keyframe[] keys = curve.keys;
+			timeStart = keys[0].time;
+			timeEnd = keys[keys.Length - 1].time - timeStart;
+			return timeEnd > 0f;
+		}
 
 		public override Transform TransformTarget
 		{

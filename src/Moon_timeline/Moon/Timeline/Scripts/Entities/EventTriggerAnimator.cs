@@ -1,7 +1,5 @@
 using System;
 using Moon;
-using Moon.Animation;
-using Moon.Core.Attributes;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,7 +1,6 @@
 using System;
 using Moon;
 using System.Collections.Generic;
-using Moon.Core.Attributes;
 
 
 namespace Moon.Timeline

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Moon.Core.Attributes;
-using Moon.Animation;
 
 namespace Moon.Timeline
 {

@@ -1,6 +1,3 @@
-using Animation;
-using Moon.Assets;
-using Moon.Events;
 using UnityEngine;
 
 namespace Moon

@@ -1,5 +1,3 @@
-using Moon.Camera;
-using Moon.Camera.Shakes;
 using UnityEngine;
 
 namespace Moon

@@ -25,5 +25,7 @@ namespace Moon
     public interface ITweenSpeedProvider
     {
         float GetTweenSpeed();
+
+        float Speed => GetTweenSpeed();
     }
 }

@@ -9,9 +9,9 @@ namespace Moon.Timeline
         UsageRestrictionFlags.UnitTest | UsageRestrictionFlags.SimulationEvent)]
     public unsafe struct TimelineEvent
     {
-        public readonly EntityEvent Event;
-        public readonly EventIndex Index;
-        public readonly ClipIndex SourceClipIndex;
+        public EntityEvent Event;
+        public EventIndex Index;
+        public ClipIndex SourceClipIndex;
         public EventIndex NextSiblingIndex;
         public NodeIndex AssociatedNode;
         public TimelineItemConstraint? InternalConstraint;
@@ -25,6 +25,24 @@ namespace Moon.Timeline
             AssociatedNode = NodeIndex.Null;
             InternalConstraint = internalConstraint;
         }
+
+        public RuntimeEventRaw Advanced;
+        public EntityId EventStart;
+        public EntityId EventEnd;
+        public EventIndex NextAssociatedIndex;
+
+        /// <summary>Set when the event has fired: its key among the solution's active events.</summary>
+        public NodeIndex CurrentEvent;
+        public bool IsDone;
+        public double PlaybackTimeOffset;
+        public double Timescale;
+
+        public ClipIndex ClipIndex => SourceClipIndex;
+        public EventIndex EventIndex => Index;
+        public EventIndex NextEventIndex { get => NextSiblingIndex; set => NextSiblingIndex = value; }
+        public NodeIndex NodeIndex => AssociatedNode;
+        public NodeIndex _NodeIndex => AssociatedNode;
+        public TimelineItemConstraint Constraint { get => InternalConstraint.GetValueOrDefault(); set => InternalConstraint = value; }
 
         public bool Next(Span<TimelineEvent> events, out TimelineEvent? evt) {
             evt = default;

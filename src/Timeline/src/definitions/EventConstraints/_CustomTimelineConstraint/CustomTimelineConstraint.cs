@@ -21,6 +21,16 @@ namespace Moon.Timeline
 
         private ConstraintFlag flags;
 
+        public CustomTimelineConstraint() : this(EntityId.Nothing, Moon.Timeline.EventId.EntityStart, 0f) { }
+
+        public CustomTimelineConstraint(EntityId constrainedTo, int eventId, float timeOffset)
+        {
+            this.constrainedTo = constrainedTo;
+            eventIndex = eventId;
+            this.timeOffset = timeOffset;
+            dirty = true;
+        }
+
         public bool Dirty
         {
             get => dirty;

@@ -1,0 +1,14 @@
+// Stand-in for Il2CppDummyDll: the decompiler's metadata attributes (token, address, field offset), which carry strings only.
+using System;
+
+namespace Il2CppDummyDll
+{
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class TokenAttribute : Attribute { public string Token; }
+
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class AddressAttribute : Attribute { public string RVA; public string Offset; public string VA; public string Slot; }
+
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public class FieldOffsetAttribute : Attribute { public string Offset; }
+}

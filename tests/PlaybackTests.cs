@@ -1,0 +1,100 @@
+using System.Text;
+using Moon.Timeline;
+using UnityEngine;
+using Xunit;
+
+namespace Moon.Timeline.Tests
+{
+	public class PlaybackTests : Scene
+	{
+		/// <summary>A: 1 s from the start; B: 1 s from 0.5 s after A stops; C: until it posts its content end.</summary>
+		private (MoonTimeline timeline, WaitTimelineEntity a, WaitTimelineEntity b, WaitForKeyTimelineEntity c) Build()
+		{
+			MoonTimeline timeline = NewTimeline();
+			var a = Add<WaitTimelineEntity>(timeline, "A", On(EntityId.Parent, EventId.EntityStart), Length(1f));
+			var b = Add<WaitTimelineEntity>(timeline, "B", On(a.EntityId, EventId.EntityStop, 0.5f), Length(1f));
+			var c = Add<WaitForKeyTimelineEntity>(timeline, "C", On(a.EntityId, EventId.EntityStart, 0.2f), Nothing);
+			c.Key = KeyCode.Space;
+			return (timeline, a, b, c);
+		}
+
+		[Fact]
+		public void PlayMoonTimelineStartsAndStopsEntitiesAtTheirConstraintTimes()
+		{
+			EnableTimelineSystem();
+			var (timeline, a, b, c) = Build();
+			Play(timeline);
+
+			Frames(5);
+			Assert.True(timeline.IsTimelinePlaying());
+			Assert.Equal(new[] { "Start Timeline", "Start A", "Start C" }, Heard);
+			Assert.Equal(0.5f, a.CurrentTime, 3);
+
+			Frames(6);
+			Assert.Contains("Stop A", Heard);
+			Assert.DoesNotContain("Start B", Heard);
+			Frames(5);
+			Assert.Contains("Start B", Heard);
+			Assert.Equal(1.5, b.PlaybackHandle.GetStartTime(), 6);
+
+			Frames(10);
+			Assert.Contains("Stop B", Heard);
+			Assert.True(timeline.IsTimelinePlayingOrPaused());
+
+			Host.PressKey(KeyCode.Space);
+			Frames(1);
+			Assert.Equal(new[] { "Stop C", "Stop Timeline" }, Heard.GetRange(Heard.Count - 2, 2));
+			Assert.True(timeline.IsTimelineStopped());
+			Assert.False(timeline.IsTimelinePlayingOrPaused());
+			Assert.Empty(Errors);
+		}
+
+		[Fact]
+		public void WithoutTheSystemTheErrorIsLoggedAndNothingPlays()
+		{
+			var (timeline, a, _, _) = Build();
+			Play(timeline);
+			Frames(3);
+			a.PostContentEnd();
+
+			Assert.Equal(2, Errors.Count);
+			Assert.All(Errors, e => Assert.StartsWith("Timeline system is not enabled", e));
+			Assert.Empty(Heard);
+			Assert.True(timeline.IsTimelineStopped());
+		}
+
+		[Fact]
+		public void PausedTimeDoesNotAdvanceAndResumeGoesOn()
+		{
+			EnableTimelineSystem();
+			var (timeline, a, _, _) = Build();
+			Play(timeline);
+			Frames(3);
+			timeline.PausePlayback();
+			Frames(20);
+			Assert.False(timeline.IsTimelinePlaying());
+			Assert.True(timeline.IsTimelinePlayingOrPaused());
+			Assert.Equal(0.3f, a.CurrentTime, 3);
+			Assert.DoesNotContain("Stop A", Heard);
+
+			timeline.ResumePlayback();
+			Frames(8);
+			Assert.Contains("Stop A", Heard);
+			Assert.Equal(0.9f, a.CurrentTime, 3);
+		}
+
+		[Fact]
+		public void StopEndsEveryPlayingEntityAndTheTimeline()
+		{
+			EnableTimelineSystem();
+			var (timeline, _, _, _) = Build();
+			Play(timeline);
+			Frames(3);
+			timeline.StopPlayback();
+
+			Assert.Equal(new[] { "Stop A", "Stop C", "Stop Timeline" }, Heard.GetRange(3, 3));
+			Frames(1);
+			Assert.True(timeline.IsTimelineStopped());
+		}
+	}
+}
