@@ -72,6 +72,7 @@ namespace Moon.Timeline {
 				id = System.Math.Max(id, r.Id.Value);
 			var record = new TimelineItemRecord(item, this) { Id = EntityId.From(id + 1), StartConstraint = start, EndConstraint = end };
 			item.EntityId = record.Id;
+			item.ITimelineEntityParent = this;
 			m_records.Add(record);
 			return record;
 		}

@@ -188,13 +188,21 @@ namespace Moon.Timeline
 						return double.PositiveInfinity;
 					double end = Estimate(clip, EventId.EntityStart, depth + 1);
 					for (int i = 0; i < m_clipCount; i++)
-						if (m_clips[i].Container == clip)
+						if (m_clips[i].Container == clip && !FollowsParentEnd((ClipIndex)i))
 							end = Math.Max(end, Estimate((ClipIndex)i, EventId.EntityStop, depth + 1));
 					return end;
 				}
 				default:
 					return double.PositiveInfinity;
 			}
+		}
+
+		/// <summary>True for a clip whose start or end waits on its parent's end: it plays after the content, not in it.</summary>
+		private bool FollowsParentEnd(ClipIndex clip)
+		{
+			ClipData data = m_clips[clip];
+			return (Resolve(clip, data.Def.StartConstraint.EntityId) == data.Container && KindOf(data.Def.StartConstraint) == EventId.EntityStop)
+				|| (Resolve(clip, data.Def.EndConstraint.EntityId) == data.Container && KindOf(data.Def.EndConstraint) == EventId.EntityStop);
 		}
 
 		#endregion
