@@ -42,6 +42,9 @@ namespace Moon.Timeline
 				m_current        = EventIndex.Invalid;
 			}
 
+			/// <summary>Node of the current event.</summary>
+			public readonly int Current => m_current;
+
 			public bool MoveNext()
 			{
 				if (m_nextEventIndex == EventIndex.Invalid)
@@ -242,6 +245,7 @@ namespace Moon.Timeline
 
 			solution.Key = solution.Key.MakeRef(solution);
 			solution.Load(root.Tree, context);
+			tl.SetSolved(solution);
 
 			return solution;
 		}

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.Text;
+using Moon.Timeline;
+using UnityEngine;
+using Xunit;
+
+namespace Moon.Timeline.Tests
+{
+	public class SolveTests : Scene
+	{
+		[Fact]
+		public void BuildSolveQueryPrintAndDispose()
+		{
+			MoonTimeline timeline = NewTimeline();
+			var a = Add<WaitTimelineEntity>(timeline, "A", On(EntityId.Parent, EventId.EntityStart), Length(1f));
+			var b = Add<WaitTimelineEntity>(timeline, "B", On(a.EntityId, EventId.EntityStop, 0.5f), Length(1f));
+			timeline.Build(timeline.TimelineContext);
+			SolvedTimeline solution = SolvedTimeline.Solve(timeline, timeline.TimelineContext);
+
+			Assert.Same(solution, timeline.Solved);
+			Assert.Equal((3, 6), (solution.GetClipCount(), solution.GetEventCount()));
+			Assert.Equal(2.5, solution.Clips[0].Duration, 6);
+			Assert.Equal(2.5f, timeline.Duration, 4);
+
+			ClipData clipB = solution.Query.GetClipDataFor(b);
+			Assert.Same(b, clipB.ResolveItemAs<WaitTimelineEntity>());
+			Assert.Same(clipB, solution.FindMatchingClip(b.EntityId));
+			Assert.Null(solution.FindMatchingClip(EntityId.From(99)));
+			Assert.Equal(1.0, solution.GetEstimate(clipB.EndNodeIndex), 3);
+			Assert.Equal(2.5, solution.GetEstimate(solution.FirstStopNodeIndex()), 3);
+			Assert.Equal(clipB.StartNodeIndex, solution.FindMatchingStartNodeIndex(b.EntityId));
+			Assert.Equal(solution.Clips[0].StartNodeIndex, solution.FirstStartNodeIndex());
+
+			var eventNodes = new List<int>();
+			foreach (int node in solution.EventsOfClip(clipB))
+				eventNodes.Add(node);
+			Assert.Equal(2, eventNodes.Count);
+			Assert.False(solution.IsClipActive(clipB.Index));
+
+			var printed = new StringBuilder();
+			SolvedTimeline.PrintSolution("Solved", printed, 0, solution);
+			Assert.Contains("- Clips (3)", printed.ToString());
+			Assert.Contains($"Node{clipB.EndNodeIndex} (Stop, 1000 of Node{clipB.StartNodeIndex})", printed.ToString());
+
+			solution.Dispose();
+			Assert.True(solution.IsDisposed);
+			Assert.Null(timeline.Solved);
+			Assert.Same(solution, SolvedTimeline.Spawn());
+		}
+
+		[Fact]
+		public void NothingToSolveWithoutARootOrEvents()
+		{
+			MoonTimeline timeline = NewTimeline();
+			Assert.Null(SolvedTimeline.Solve(timeline, timeline.TimelineContext));
+			var entity = new GameObject("Entity").AddComponent<WaitTimelineEntity>();
+			Assert.Null(SolvedTimeline.Solve(entity, new ContextNode(entity)));
+		}
+
+		[Fact]
+		public void PlayingSolutionAnswersThroughItsHandlesAndRecords()
+		{
+			EnableTimelineSystem();
+			MoonTimeline timeline = NewTimeline();
+			var a = Add<WaitTimelineEntity>(timeline, "A", On(EntityId.Parent, EventId.EntityStart, 0.2f), Length(1f));
+			Play(timeline);
+			Frames(5);
+
+			PlaybackHandle handle = a.PlaybackHandle;
+			SolvedTimeline solution = handle.Playback;
+			Assert.True(handle.IsClipPlaying());
+			Assert.Equal(0.2, handle.GetStartTime(), 6);
+			Assert.Equal(0.3f, handle.normalizedTime, 3);
+			Assert.True(solution.IsClipActive(handle.ClipIndex));
+
+			timeline.PausePlayback();
+			Assert.True(handle.IsClipPaused());
+			Assert.True(solution.IsTimelinePaused());
+			Assert.Equal(0.5, handle.GetLocalTime(), 3);
+			timeline.ResumePlayback();
+
+			ActionRecord record = solution.ActionHistory[0];
+			var printed = new StringBuilder();
+			SolvedTimeline.PrintRecord(printed, solution, ref record);
+			Assert.StartsWith($"Target{handle.ClipIndex} ", printed.ToString());
+			Assert.Contains("(at 0.2", printed.ToString());
+			Assert.Contains("Offset(0.2000)", record.ToString());
+
+			timeline.StopPlayback();
+			Assert.True(handle.IsClipStopped());
+			Frames(1);
+			Assert.True(solution.IsDisposed);
+			Assert.False(Moon.Play.PlayerSingleton.IsPlaybackActive(solution));
+		}
+	}
+}
