@@ -62,17 +62,32 @@ namespace Moon.Timeline
 		}
 
 		/// <summary>The constraints by kind: a view over <see cref="StartConstraint"/> and <see cref="EndConstraint"/>.</summary>
-		public List<KeyValuePair<Constraint, TimelineConstraint>> Constraints
+		public List<KeyValuePair<ConstraintKey, TimelineConstraint>> Constraints
 		{
 			get
 			{
-				var constraints = new List<KeyValuePair<Constraint, TimelineConstraint>>(2);
+				var constraints = new List<KeyValuePair<ConstraintKey, TimelineConstraint>>(2);
 				if (StartConstraint != null)
-					constraints.Add(new KeyValuePair<Constraint, TimelineConstraint>(Constraint.Start, StartConstraint));
+					constraints.Add(new(new ConstraintKey(Constraint.Start, StartConstraint.EventId), StartConstraint));
 				if (EndConstraint != null)
-					constraints.Add(new KeyValuePair<Constraint, TimelineConstraint>(Constraint.End, EndConstraint));
+					constraints.Add(new(new ConstraintKey(Constraint.End, EndConstraint.EventId), EndConstraint));
 				return constraints;
 			}
+		}
+
+		/// <summary>A constraint's kind (it converts to <see cref="Constraint"/>) and the event it waits on.</summary>
+		public readonly struct ConstraintKey
+		{
+			public readonly Constraint Kind;
+			public readonly int EventId;
+
+			public ConstraintKey(Constraint kind, int eventId)
+			{
+				Kind = kind;
+				EventId = eventId;
+			}
+
+			public static implicit operator Constraint(ConstraintKey key) => key.Kind;
 		}
 
 		/// <summary>Values entities store in their record (SynchronizeData).</summary>

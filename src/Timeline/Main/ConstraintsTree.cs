@@ -14,20 +14,6 @@ namespace Moon.Timeline
 		Shader
 	}
 
-	public static class ConstraintEventIdExtensions
-	{
-		extension(Constraint constraint)
-		{
-			/// <summary>The event of an entity that a constraint kind stands for: Start -> EntityStart, End -> EntityStop, -1 for kinds without one.</summary>
-			public int EventId => constraint switch
-			{
-				Constraint.Start => Moon.Timeline.EventId.EntityStart,
-				Constraint.End => Moon.Timeline.EventId.EntityStop,
-				_ => -1
-			};
-		}
-	}
-
 	[Flags]
 	public enum ConstraintFlag
 	{
