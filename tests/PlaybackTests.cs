@@ -49,6 +49,36 @@ namespace Moon.Timeline.Tests
 			Assert.Empty(Errors);
 		}
 
+		private enum Cue { Burst = 150 }
+
+		[Fact]
+		public void PostedEventsStartAndStopTheClipsConstrainedToThem()
+		{
+			EnableTimelineSystem();
+			MoonTimeline timeline = NewTimeline();
+			var a = Add<WaitForKeyTimelineEntity>(timeline, "A", On(EntityId.Parent, EventId.EntityStart), Nothing);
+			var b = Add<WaitTimelineEntity>(timeline, "B", On(a.EntityId, (int)Cue.Burst, 0.5f), On(a.EntityId, 160));
+			var c = Add<WaitTimelineEntity>(timeline, "C", On(a.EntityId, 170), Length(0.2f));
+			Play(timeline);
+			Frames(2);
+
+			a.PostEvent(Cue.Burst);
+			a.PostEventInLocalTime(new EntityEvent(170), 0.1);
+			a.PostEventInLocalTime(new EntityEvent(160), 1.0);
+			Assert.Equal(0.1, c.PlaybackHandle.GetStartTime(), 6);
+			Frames(5);
+			Assert.Equal(0.7, b.PlaybackHandle.GetStartTime(), 6);
+			Assert.Contains("Stop C", Heard);
+			Assert.DoesNotContain("Stop B", Heard);
+			Frames(3);
+			Assert.Contains("Stop B", Heard);
+			Assert.True(timeline.Records[0].GetEvent((int)Cue.Burst, out _));
+
+			a.PostEvent(EntityEvent.ContentEnd);
+			Assert.True(timeline.Records[0].IsContentEnd());
+			Assert.Equal(new[] { "Stop A", "Stop Timeline" }, Heard.GetRange(Heard.Count - 2, 2));
+		}
+
 		[Fact]
 		public void WithoutTheSystemTheErrorIsLoggedAndNothingPlays()
 		{

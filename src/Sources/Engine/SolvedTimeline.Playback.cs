@@ -236,6 +236,13 @@ namespace Moon.Timeline
 				? EventId.EntityStop
 				: constraint.Event.Value;
 
+		/// <summary>The record of a clip's item in the timeline that holds it (none for the root).</summary>
+		private TimelineItemRecord RecordOf(ClipIndex clip)
+		{
+			ClipData data = m_clips[clip];
+			return data.Container.IsValid ? (m_clips[data.Container].ItemRef?.Value as ITimelineEntity)?.GetTimelineItemRecordFor(data.EntityId) : null;
+		}
+
 		private bool IsClipPlaying(ClipIndex clip) => ClipStates[clip].Status != AnimatorPlayState.Stopped;
 
 		/// <summary>Starts the root clip at time zero.</summary>
@@ -288,6 +295,7 @@ namespace Moon.Timeline
 				m_freezeTimes[i] = CurrentTime;
 				ClipStates.AsSpan()[i].Status = AnimatorPlayState.Paused;
 				ClipStates[i].Entity?.Do(EntityAction.Pause);
+				RecordOf(i)?.Pause();
 			}
 		}
 
@@ -300,6 +308,7 @@ namespace Moon.Timeline
 			{
 				ClipStates.AsSpan()[i].Status = AnimatorPlayState.Playing;
 				ClipStates[i].Entity?.Do(EntityAction.Resume);
+				RecordOf(i)?.Resume();
 			}
 		}
 
@@ -360,18 +369,23 @@ namespace Moon.Timeline
 						return;
 					for (int i = 0; i < m_clipCount; i++)
 						if (m_clips[i].Container == clip && IsClipPlaying((ClipIndex)i))
+						{
+							RecordOf((ClipIndex)i)?.ParentStopped();
 							Fire((ClipIndex)i, EventId.EntityStop, time);
+						}
 					StopClip(clip, time);
 					ScheduleDependents(clip, eventId, time);
 					if (data.Container.IsValid)
 						CheckContentEnd(data.Container, time);
 					return;
 				case EventId.ContentEnd:
+					RecordOf(clip)?.RecordEvent(eventId);
 					ScheduleDependents(clip, eventId, time);
 					if (!Resolve(clip, data.Def.EndConstraint.EntityId).IsValid || data.ItemRef?.Value is IIndeterminateLengthTimelineEntity)
 						Fire(clip, EventId.EntityStop, time);
 					return;
 				default:
+					RecordOf(clip)?.RecordEvent(eventId);
 					ScheduleDependents(clip, eventId, time);
 					return;
 			}
@@ -427,6 +441,7 @@ namespace Moon.Timeline
 			state.Status = AnimatorPlayState.Playing;
 			m_startTimes[clip] = time;
 			SetClipPlaying(clip);
+			RecordOf(clip)?.Play(Context, false);
 			if (state.Entity == null)
 				return;
 			state.Entity.PlaybackHandle = new PlaybackHandle(this, clip);
@@ -440,6 +455,7 @@ namespace Moon.Timeline
 			state.Status = AnimatorPlayState.Stopped;
 			m_freezeTimes[clip] = time;
 			SetClipNotPlaying(clip);
+			RecordOf(clip)?.Stop();
 			if (state.Entity == null)
 				return;
 			state.Entity.Do(EntityAction.Stop);
