@@ -68,7 +68,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F40AD0", Offset = "0x7F3F8D0", VA = "0x187F40AD0", Slot = "36")]
 			get
 			{
-				return default(Transform);
+				return TargetTransform;
 			}
 		}
 
@@ -79,7 +79,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F40B20", Offset = "0x7F3F920", VA = "0x187F40B20", Slot = "41")]
 			get
 			{
-				return default(GameObject);
+				return TransformTarget != null ? TransformTarget.gameObject : null;
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F40C70", Offset = "0x7F3FA70", VA = "0x187F40C70", Slot = "37")]
 			get
 			{
-				return default(Transform);
+				return TransformTarget != null ? TransformTarget : transform;
 			}
 		}
 
@@ -104,39 +104,56 @@ namespace Moon.Timeline
 		[Address(RVA = "0x7F40D40", Offset = "0x7F3FB40", VA = "0x187F40D40", Slot = "23")]
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
+			SetupInitialValues();
+			AnimationUtils.SetRotation(TransformTarget, AlterRotation, GetCurrentRotation());
 		}
 
 		[Token(Token = "0x6000208")]
 		[Address(RVA = "0x7F40D50", Offset = "0x7F3FB50", VA = "0x187F40D50")]
 		private void SetupInitialValues()
 		{
+			var animationContext = Context?.AnimationContext ?? GraphicUpdateSkipContext.EmptyInstance;
+			m_currentLocalStart = Quaternion.Euler(LocalStartEulerAngles.GetValueOrExogenous(HandoverReadStart, animationContext));
+			m_currentLocalEnd = Quaternion.Euler(LocalEndEulerAngles.GetValueOrExogenous(HandoverReadEnd, animationContext));
+			// Speed is in degrees per second, or per frame without ShouldApplyDeltaTimeToSpeed: the timer counts the same unit.
+			m_duration = Quaternion.Angle(m_currentLocalStart, m_currentLocalEnd) / Speed;
+			m_timer = 0f;
+			m_hasStarted = true;
 		}
 
 		[Token(Token = "0x6000209")]
 		[Address(RVA = "0x8C0400", Offset = "0x8BF200", VA = "0x1808C0400", Slot = "26")]
 		public override bool CanUpdate()
 		{
-			return default(bool);
+			return base.CanUpdate();
 		}
 
 		[Token(Token = "0x600020A")]
 		[Address(RVA = "0x7F411A0", Offset = "0x7F3FFA0", VA = "0x187F411A0", Slot = "25")]
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_hasStarted || TweenHasFinished())
+			{
+				return;
+			}
+
+			m_timer += ShouldApplyDeltaTimeToSpeed ? deltaTime : 1f;
+			AnimationUtils.SetRotation(TransformTarget, AlterRotation, GetCurrentRotation());
 		}
 
 		[Token(Token = "0x600020B")]
 		[Address(RVA = "0x7F41530", Offset = "0x7F40330", VA = "0x187F41530")]
 		private Quaternion GetCurrentRotation()
 		{
-			return default(Quaternion);
+			return m_duration > 0f ? Quaternion.Slerp(m_currentLocalStart, m_currentLocalEnd, m_timer / m_duration) : m_currentLocalEnd;
 		}
 
 		[Token(Token = "0x600020C")]
 		[Address(RVA = "0x7F41650", Offset = "0x7F40450", VA = "0x187F41650")]
 		private bool TweenHasFinished()
 		{
-			return default(bool);
+			return !(m_timer < m_duration);
 		}
 
 		[Token(Token = "0x600020D")]
@@ -149,27 +166,48 @@ namespace Moon.Timeline
 		[Address(RVA = "0x91EA70", Offset = "0x91D870", VA = "0x18091EA70", Slot = "40")]
 		public MoonReference<Transform> GetTransformTarget()
 		{
-			return default(MoonReference<Transform>);
+			return TargetTransform;
 		}
 
 		[Token(Token = "0x600020F")]
 		[Address(RVA = "0x7F420B0", Offset = "0x7F40EB0", VA = "0x187F420B0", Slot = "31")]
 		public override void SynchronizePad(MoonTimeline timeline, TimelineItemRecord record, TimelineEntity entity, Constraint type)
 		{
+			TimelineUtil.AddPadMoonReferenceById(timeline, record, ref TargetTransform, 0, type);
+			TimelineUtil.AddPadMoonVector3(timeline, record, ref LocalStartEulerAngles, 0, TimelineItemSnapPoints.Edge, type);
+			TimelineUtil.AddPadMoonVector3(timeline, record, ref LocalEndEulerAngles, 1, TimelineItemSnapPoints.Edge, type);
+			TimelineUtil.AddPadMoonFloat(timeline, record, ref Speed);
 		}
 
 		[Token(Token = "0x6000210")]
 		[Address(RVA = "0x7F42170", Offset = "0x7F40F70", VA = "0x187F42170")]
 		public bool ApproximateEvent(int evt, out float time)
 		{
-			time = default(float);
-			return default(bool);
+			// In the item's local time: the tween ends once it has turned from the start to the end angles at Speed.
+			float duration = Quaternion.Angle(Quaternion.Euler(LocalStartEulerAngles.Value), Quaternion.Euler(LocalEndEulerAngles.Value)) / Speed;
+			time = evt == TimelineEntityConstants.END_EVENT ? (ShouldApplyDeltaTimeToSpeed ? duration : duration / 60f) : 0f;
+			return evt == TimelineEntityConstants.START_EVENT || (evt == TimelineEntityConstants.END_EVENT && float.IsFinite(time));
 		}
 
 		[Token(Token = "0x6000211")]
 		[Address(RVA = "0x7F42350", Offset = "0x7F41150", VA = "0x187F42350", Slot = "33")]
 		public override void MakeTimeline(ClipIndex self, ref ConstraintsTreeBuilder fn, ref global::ContextNode ctx)
 		{
+			switch (fn.Type)
+			{
+				case Function.DefaultImplementation:
+					fn.ConsumeAllNonEventParameters();
+					break;
+
+				case Function.FiniteVelocity:
+				case Function.FiniteAcceleration:
+					fn.Push(0f); // distance is zero
+					break;
+
+				default:
+					fn.Unsupported();
+					break;
+			}
 		}
 
 		[Token(Token = "0x6000212")]

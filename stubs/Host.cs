@@ -10,6 +10,7 @@
 //   enabled script of an active object, in creation order, over a snapshot (objects destroyed meanwhile are skipped).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -70,6 +71,9 @@ namespace UnityEngine
         private static bool Runs(MonoBehaviour s) => !s.m_destroyed && s.enabled && s.gameObject.activeInHierarchy;
 
         internal static void Register(GameObject go) => s_objects.Add(go);
+
+        internal static T[] FindAll<T>() where T : Object =>
+            s_objects.FindAll(go => go.activeInHierarchy).SelectMany(go => go.m_components).OfType<T>().Where(c => c is not Behaviour b || b.enabled).ToArray();
 
         internal static void Attached(Component c)
         {

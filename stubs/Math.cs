@@ -96,6 +96,34 @@ namespace UnityEngine
             return new Quaternion(ax * s, ay * s, az * s, MathF.Cos(h));
         }
 
+        public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
+
+        /// <summary>The angle in degrees between two rotations.</summary>
+        public static float Angle(Quaternion a, Quaternion b)
+        {
+            var dot = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
+            return dot > 0.999999f ? 0f : MathF.Acos(dot) * 2f * (180f / MathF.PI);
+        }
+
+        /// <summary>Spherical interpolation along the shorter arc, t clamped to [0, 1].</summary>
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
+        {
+            t = Math.Clamp(t, 0f, 1f);
+            var dot = Dot(a, b);
+            if (dot < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); dot = -dot; }
+            float wa = 1f - t, wb = t;
+            if (dot < 0.9995f)
+            {
+                var theta = MathF.Acos(dot);
+                var sin = MathF.Sin(theta);
+                wa = MathF.Sin(wa * theta) / sin;
+                wb = MathF.Sin(wb * theta) / sin;
+            }
+            var q = new Quaternion(wa * a.x + wb * b.x, wa * a.y + wb * b.y, wa * a.z + wb * b.z, wa * a.w + wb * b.w);
+            var n = MathF.Sqrt(Dot(q, q));
+            return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
+        }
+
         // The inverse of Euler: angles in degrees, each in [0, 360).
         public Vector3 eulerAngles
         {

@@ -39,6 +39,9 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Object o ? this == o : other is null && m_destroyed;
         public override int GetHashCode() => m_instanceId;
         public override string ToString() => $"{name} ({GetType().FullName})";
+
+        /// <summary>The components of that type on the active objects of the scene (enabled ones, for behaviours).</summary>
+        public static T[] FindObjectsOfType<T>() where T : Object => Host.FindAll<T>();
     }
 
     public class Component : Object
@@ -90,5 +93,10 @@ namespace UnityEngine
         public float intensity { get; set; } = 1f;
     }
 
-    public class Rigidbody : Component { }
+    public class Rigidbody : Component
+    {
+        public bool isKinematic { get; set; }
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+    }
 }

@@ -25,6 +25,7 @@ namespace Moon.Timeline
 
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
 			SetupInitialValues();
 
 			m_currentAngle = m_currentLocalStartEulerAngles;
@@ -52,6 +53,11 @@ namespace Moon.Timeline
 
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_canUpdate)
+			{
+				return;
+			}
+
 			m_currentAngle = m_floatTween.UpdateTween(deltaTime);
 			SetRotation(m_currentAngle);
 		}

@@ -66,7 +66,13 @@ namespace Moon.Timeline
 
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
 			SetupInitialValues();
+			if (TransformTarget == null)
+			{
+				m_hasStarted = false;
+				return;
+			}
 
 			m_lastCurrentPostTweenProvider = TransformTarget.localPosition;
 			m_lastTweenProviderValue = 0f;
@@ -90,6 +96,11 @@ namespace Moon.Timeline
 
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_canUpdate)
+			{
+				return;
+			}
+
 			if (!m_hasStarted)
 			{
 				return;

@@ -22,6 +22,11 @@ namespace Moon.Timeline
 
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_canUpdate)
+			{
+				return;
+			}
+
 			m_time += deltaTime;
 
 			if (!m_hasStarted)

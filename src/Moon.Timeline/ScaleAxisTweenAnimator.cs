@@ -33,6 +33,7 @@ namespace Moon.Timeline
 
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
 			SetupInitialValues();
 			AnimationUtils.SetScale(TargetTransform.Value, AlterScale, m_currentStartScale);
 			m_tweenScale.StartTweening(m_currentStartScale, m_currentEndScale, new Vector3(Speed, Speed, Speed));
@@ -54,6 +55,11 @@ namespace Moon.Timeline
 
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_canUpdate)
+			{
+				return;
+			}
+
 			if (m_hasStarted)
 			{
 				AnimationUtils.SetScale(TargetTransform, AlterScale, m_tweenScale.UpdateTween(deltaTime));
@@ -62,6 +68,7 @@ namespace Moon.Timeline
 
 		protected override void OnStopPlayback()
 		{
+			base.OnStopPlayback();
 		}
 
 		private void OnDrawGizmos()

@@ -45,7 +45,14 @@ namespace Moon.Timeline
 
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
 			SetupInitialValues();
+			if (m_tweenSpeed == null)
+			{
+				Debug.LogWarning($"{name}: no TweenSpeedProvider, the scale is not tweened.");
+				m_canUpdate = false;
+				return;
+			}
 			AnimationUtils.SetScale(TargetTransform.Value, AlterScale, m_CurrentLocalStartScale);
 			m_tweenScale.StartTweening(m_CurrentLocalStartScale, m_CurrentLocalEndScale, m_tweenSpeed.Speed);
 		}

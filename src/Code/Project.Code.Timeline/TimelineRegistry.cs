@@ -8,8 +8,16 @@ namespace Moon.Timeline
 {
 	public class TimelineRegistryChunk : MonoBehaviour
 	{
+		/// <summary>Adds a clip per item under the clip <paramref name="self"/>, in the context extended by <paramref name="ctx"/>.</summary>
 		public void ActiveClips(ClipIndex self, ref ConstraintsTreeBuilder fn, [CanBeNull] global::ContextNode ctx)
 		{
+			foreach (TimelineRegistryChunkRecord record in Items ?? new List<TimelineRegistryChunkRecord>())
+			{
+				if (record?.TimelineItem != null)
+					fn.AddClip(self, new ClipDef(record.TimelineItem, record.Id,
+						record.StartConstraint != null ? TimelineItemConstraint.From(record.StartConstraint) : TimelineItemConstraint.ParentStart,
+						record.EndConstraint != null ? TimelineItemConstraint.From(record.EndConstraint) : TimelineItemConstraint.Unconstrained(record.Id)), ctx);
+			}
 		}
 
 		public List<TimelineRegistryChunkRecord> Items;

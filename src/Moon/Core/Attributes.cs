@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace Moon
 {
@@ -56,8 +57,21 @@ namespace Moon
 
 	/// <summary>Serialized resolver of a provider's exported data.</summary>
 	[Serializable]
-	public class DynamicDataResolver
+	public class DynamicDataResolver : IMoonTypeResolver
 	{
+		/// <summary>Index of the export it reads.</summary>
+		public int Index;
+
+		/// <summary>The value of the provider's member exported under <see cref="Index"/>; null when it exports none there.</summary>
+		public object Resolve(IDynamicDataProvider provider)
+		{
+			foreach (MemberInfo member in provider?.GetType().GetMembers(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) ?? Array.Empty<MemberInfo>())
+			{
+				if (member.GetCustomAttribute<DynamicDataExportAttribute>()?.Index == Index)
+					return member is PropertyInfo property ? property.GetValue(provider) : (member as FieldInfo)?.GetValue(provider);
+			}
+			return null;
+		}
 	}
 
 	public interface IDynamicDataProvider
@@ -66,6 +80,8 @@ namespace Moon
 
 	public interface IMoonTypeResolver
 	{
+		/// <summary>The value a provider exports, as this resolver reads it.</summary>
+		object Resolve(IDynamicDataProvider provider);
 	}
 
 	public interface IMoonTypeResolveGetter

@@ -21,6 +21,12 @@ namespace Moon
 				transform.localRotation = Quaternion.Euler(0f, 0f, zDegrees);
 		}
 
+		public static void SetRotation(Transform transform, bool alter, Quaternion localRotation)
+		{
+			if (alter && transform != null)
+				transform.localRotation = localRotation;
+		}
+
 		public static void SetScale(Transform transform, bool alter, Vector3 localScale)
 		{
 			if (alter && transform != null)

@@ -16,6 +16,9 @@ namespace Moon.Timeline
 		[FieldOffset(Offset = "0x78")]
 		public AnimationCurve Curve;
 
+		/// <summary>Local time of the clip, in seconds.</summary>
+		private float m_time;
+
 		[Token(Token = "0x1700006B")]
 		public override Transform TransformTarget
 		{
@@ -23,7 +26,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F3EA20", Offset = "0x7F3D820", VA = "0x187F3EA20", Slot = "36")]
 			get
 			{
-				return default(Transform);
+				return TargetTransform;
 			}
 		}
 
@@ -34,7 +37,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F3EA70", Offset = "0x7F3D870", VA = "0x187F3EA70", Slot = "41")]
 			get
 			{
-				return default(GameObject);
+				return TransformTarget != null ? TransformTarget.gameObject : null;
 			}
 		}
 
@@ -51,7 +54,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F3EBC0", Offset = "0x7F3D9C0", VA = "0x187F3EBC0", Slot = "37")]
 			get
 			{
-				return default(Transform);
+				return TransformTarget != null ? TransformTarget : transform;
 			}
 		}
 
@@ -59,26 +62,32 @@ namespace Moon.Timeline
 		[Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000", Slot = "23")]
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
+			m_time = 0f;
+			OnUpdateEntity(0f);
 		}
 
 		[Token(Token = "0x60001DC")]
 		[Address(RVA = "0x8C0400", Offset = "0x8BF200", VA = "0x1808C0400", Slot = "26")]
 		public override bool CanUpdate()
 		{
-			return default(bool);
+			return base.CanUpdate();
 		}
 
+		/// <summary>While the clip plays, the target (the particle system's transform) takes the curve's value as its uniform scale.</summary>
 		[Token(Token = "0x60001DD")]
 		[Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000", Slot = "25")]
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			m_time += deltaTime;
+			AnimationUtils.SetScale(TransformTarget, AlterScale, Curve.Evaluate(m_time));
 		}
 
 		[Token(Token = "0x60001DE")]
 		[Address(RVA = "0x7F3EC90", Offset = "0x7F3DA90", VA = "0x187F3EC90", Slot = "40")]
 		public AssociatedCurveValue? GetCurrentValueAssociatedWithCurve(string curve)
 		{
-			return default(AssociatedCurveValue?);
+			return curve == nameof(Curve) ? new AssociatedCurveValue(EffectiveTransform.localScale.x, false) : null;
 		}
 
 		[Token(Token = "0x60001DF")]

@@ -33,7 +33,7 @@ namespace Moon.Timeline
 
 	/// <summary>A clip registered in a <see cref="TimelineRegistryChunk"/>.</summary>
 	[Serializable]
-	public class TimelineRegistryChunkRecord
+	public class TimelineRegistryChunkRecord : TimelineItemRecord
 	{
 	}
 }

@@ -21,7 +21,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F3F620", Offset = "0x7F3E420", VA = "0x187F3F620")]
 			get
 			{
-				return default(MoonTimeline);
+				return m_resolvedTimeline.Resolve(TargetTimeline);
 			}
 		}
 
@@ -29,6 +29,10 @@ namespace Moon.Timeline
 		[Address(RVA = "0x7F3F670", Offset = "0x7F3E470", VA = "0x187F3F670", Slot = "25")]
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			// while it plays, its target timeline doesn't
+			MoonTimeline timeline = ResolvedTimeline;
+			if (timeline != null && timeline.IsPlayingOrPaused)
+				timeline.StopPlayback();
 		}
 
 		[Token(Token = "0x60001EA")]

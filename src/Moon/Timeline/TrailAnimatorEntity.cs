@@ -18,7 +18,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F3F800", Offset = "0x7F3E600", VA = "0x187F3F800", Slot = "35")]
 			get
 			{
-				return default(UnityEngine.GameObject);
+				return EffectiveTrail != null ? EffectiveTrail.gameObject : null;
 			}
 		}
 
@@ -29,7 +29,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F3F950", Offset = "0x7F3E750", VA = "0x187F3F950")]
 			get
 			{
-				return default(MoonTrail);
+				return TargetTrail?.GetValueOrMultipurpose<MoonTrail>(Context?.AnimationContext ?? GraphicUpdateSkipContext.EmptyInstance);
 			}
 		}
 
@@ -43,12 +43,22 @@ namespace Moon.Timeline
 		[Address(RVA = "0x7F3F9E0", Offset = "0x7F3E7E0", VA = "0x187F3F9E0", Slot = "23")]
 		protected override void OnStartPlayback()
 		{
+			MoonTrail trail = EffectiveTrail;
+			if (trail != null)
+			{
+				trail.enabled = true;
+			}
 		}
 
 		[Token(Token = "0x60001EF")]
 		[Address(RVA = "0x7F3FB70", Offset = "0x7F3E970", VA = "0x187F3FB70", Slot = "24")]
 		protected override void OnStopPlayback()
 		{
+			MoonTrail trail = EffectiveTrail;
+			if (trail != null)
+			{
+				trail.enabled = false;
+			}
 		}
 
 		[Token(Token = "0x60001F0")]

@@ -31,7 +31,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x4929A20", Offset = "0x4928820", VA = "0x184929A20", Slot = "20")]
 			get
 			{
-				return default(UpdateCategory);
+				return m_updateCategory;
 			}
 		}
 
@@ -53,30 +53,55 @@ namespace Moon.Timeline
 		[Address(RVA = "0x7F3FD40", Offset = "0x7F3EB40", VA = "0x187F3FD40", Slot = "27")]
 		protected override void Awake()
 		{
+			base.Awake();
+			RefreshUpdateCategory();
 		}
 
+		/// <summary>The effective transform's body, at rest, is moved by the animation instead of physics until StopBodyMovement.</summary>
 		[Token(Token = "0x60001F5")]
 		[Address(RVA = "0x7F3FDC0", Offset = "0x7F3EBC0", VA = "0x187F3FDC0")]
 		protected void PrepareBodyForMovement()
 		{
+			m_rigidbody = EffectiveTransform != null ? EffectiveTransform.GetComponent<Rigidbody>() : null;
+			if (m_rigidbody != null)
+			{
+				m_rigidbody.velocity = Vector3.zero;
+				m_rigidbody.angularVelocity = Vector3.zero;
+				m_rigidbody.isKinematic = true;
+			}
 		}
 
 		[Token(Token = "0x60001F6")]
 		[Address(RVA = "0x7F400D0", Offset = "0x7F3EED0", VA = "0x187F400D0")]
 		protected void StopBodyMovement()
 		{
+			if (m_rigidbody != null)
+			{
+				m_rigidbody.isKinematic = false;
+				m_rigidbody.velocity = Vector3.zero;
+				m_rigidbody.angularVelocity = Vector3.zero;
+			}
 		}
 
 		[Token(Token = "0x60001F7")]
 		[Address(RVA = "0x7F402D0", Offset = "0x7F3F0D0", VA = "0x187F402D0", Slot = "23")]
 		protected override void OnStartPlayback()
 		{
+			RefreshUpdateCategory();
+			if (AnimateDynamicBody)
+			{
+				PrepareBodyForMovement();
+			}
 		}
 
 		[Token(Token = "0x60001F8")]
 		[Address(RVA = "0x7F3BEC0", Offset = "0x7F3ACC0", VA = "0x187F3BEC0", Slot = "24")]
 		protected override void OnStopPlayback()
 		{
+			if (AnimateDynamicBody)
+			{
+				StopBodyMovement();
+			}
 		}
 
 		[Token(Token = "0x60001F9")]
@@ -89,6 +114,7 @@ namespace Moon.Timeline
 		[Address(RVA = "0x7F404D0", Offset = "0x7F3F2D0", VA = "0x187F404D0")]
 		protected void RefreshUpdateCategory()
 		{
+			m_updateCategory = AnimateDynamicBody ? UpdateCategory.Physics : UpdateCategory.Normal;
 		}
 
 		[Token(Token = "0x60001FB")]

@@ -18,7 +18,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F405A0", Offset = "0x7F3F3A0", VA = "0x187F405A0", Slot = "36")]
 			get
 			{
-				return default(Transform);
+				return UberTransformFollow != null ? UberTransformFollow.Target : null;
 			}
 		}
 
@@ -29,7 +29,7 @@ namespace Moon.Timeline
 			[Address(RVA = "0x7F405C0", Offset = "0x7F3F3C0", VA = "0x187F405C0", Slot = "37")]
 			get
 			{
-				return default(Transform);
+				return UberTransformFollow != null ? UberTransformFollow.transform : transform;
 			}
 		}
 
@@ -37,6 +37,27 @@ namespace Moon.Timeline
 		[Address(RVA = "0x822000", Offset = "0x820E00", VA = "0x180822000", Slot = "23")]
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
+			OnUpdateEntity(0f);
+		}
+
+		/// <summary>While the clip plays, the follower (the UberTransformFollow's transform) takes the position and rotation of its target.</summary>
+		public override void OnUpdateEntity(float deltaTime)
+		{
+			if (TransformTarget == null)
+			{
+				return;
+			}
+
+			if (AlterPosition)
+			{
+				EffectiveTransform.position = TransformTarget.position;
+			}
+
+			if (AlterRotation)
+			{
+				EffectiveTransform.rotation = TransformTarget.rotation;
+			}
 		}
 
 		[Token(Token = "0x6000201")]

@@ -17,7 +17,8 @@ public class FloatAnimator : TimelineEntity, IDynamicDataProvider, IMoonTypeReso
 
     public float TickToSeconds(long ticks) => (float)((double)ticks / TimeSpan.TicksPerSecond);
 
-    public IMoonTypeResolver GetResolverForType<T>() => null;
+    /// <summary>The resolver of its exported value (a float); none for other types.</summary>
+    public IMoonTypeResolver GetResolverForType<T>() => typeof(T) == typeof(float) ? m_dataResolver ??= new DynamicDataResolver() : null;
 
     public override void SynchronizeData(MoonTimeline timeline, TimelineItemRecord record)
     {

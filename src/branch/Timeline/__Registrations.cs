@@ -16,6 +16,14 @@ public class VirtualActivateAnimator : ITimelineEntity, ITimelineItem, IUpdateHa
 
     private PlaybackHandle m_playbackHandle;
 
+    /// <summary>An item that enables its behaviours while it plays; named as entities are ("id :: name").</summary>
+    public VirtualActivateAnimator(int id, string name, params Behaviour[] targets)
+    {
+        m_id = id;
+        m_name = $"{id} :: {name}";
+        Targets = targets;
+    }
+
     public int Hash => m_id;
 
     public string Name => m_name;
@@ -24,6 +32,11 @@ public class VirtualActivateAnimator : ITimelineEntity, ITimelineItem, IUpdateHa
 
     public void Do(EntityAction action)
     {
+        if (action != EntityAction.Start && action != EntityAction.Stop)
+            return;
+        foreach (var target in Targets)
+            if (target != null)
+                target.enabled = action == EntityAction.Start;
     }
 
     public void MakeTimeline(ClipIndex self, ref ConstraintsTreeBuilder fn, ref ContextNode ctx)

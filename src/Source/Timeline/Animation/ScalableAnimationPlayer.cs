@@ -112,7 +112,8 @@ namespace Moon
         private bool  m_shouldUpdatePreviewDuration;
         private bool m_useSimulationDataForPreview;
 
-        public float EffectiveSpeed { get; }
+        /// <summary>The speed of the scaling intervals (set by <see cref="SetSpeed"/>); the player's Speed until set.</summary>
+        public float EffectiveSpeed { get; private set; }
         public float PreviewDuration =>m_previewDuration;
         public bool ShouldUpdatePreviewDuration
         {
@@ -145,26 +146,55 @@ namespace Moon
 
         protected override void OnValidate()
         {
+            UpdateIntervals();
         }
 
+        /// <summary>Its animation ended (or was stopped): the markers it reached are posted, and its content ends.</summary>
         protected override void OnActiveAnimationStopEvent()
         {
+            SetCurrentNormalizedTime(m_activeAnimation.NormalizedTime);
+            UpdateMarkers();
+            base.OnActiveAnimationStopEvent();
+            PostContentEnd();
         }
 
         public void SetSpeed(float speed)
         {
+            EffectiveSpeed = speed;
+            UpdatePreviewDuration();
         }
+
+        protected override float PlaySpeed => GetSpeedForNormalizedTime(m_currentNormalizedTime);
 
         protected override void OnStartPlayback()
         {
+            foreach (Event marker in MarkerEvents ?? new List<Event>())
+                marker.IsSent = false;
+            base.OnStartPlayback();
         }
 
+        /// <summary>Follows its animation: the speed of the interval it is in, and the markers it passes.</summary>
         public override void OnUpdateEntity(float deltaTime)
         {
+            base.OnUpdateEntity(deltaTime);
+            if (m_activeAnimation == null)
+                return;
+            SetCurrentNormalizedTime(m_activeAnimation.NormalizedTime);
+            MoonTimelineNotifier.NotifyScalableAnimationTime(this, m_currentNormalizedTime);
+            m_activeAnimation.Speed = PlaySpeed;
+            UpdateMarkers();
         }
 
+        /// <summary>Posts, once per playback, the marker events the animation has passed.</summary>
         private void UpdateMarkers()
         {
+            foreach (Event marker in MarkerEvents ?? new List<Event>())
+            {
+                if (marker.IsSent || marker.NormalizedTime > m_currentNormalizedTime)
+                    continue;
+                marker.IsSent = true;
+                PostEvent(new EntityEvent(marker.Id));
+            }
         }
 
         #region IRecordable
@@ -180,11 +210,16 @@ namespace Moon
 
         public void CollectEvents(List<IEventDescriptor> events)
         {
+            if (MarkerEvents != null)
+                events.AddRange(MarkerEvents);
         }
 
+        /// <summary>Seconds from its start to each marker, at the speeds of the intervals.</summary>
         public float[] GetEventPreviewTimes()
         {
-            return null;
+            if (MarkerEvents == null || LoadedAnimationData == null)
+                return Array.Empty<float>();
+            return MarkerEvents.ConvertAll(marker => marker.VolatilePreviewTime = PlayedTimeOf(marker.NormalizedTime)).ToArray();
         }
         #endregion
 
@@ -205,6 +240,18 @@ namespace Moon
                 }
             }
 
+            // a marker, or the end, at the speeds of the intervals
+            if (!found && LoadedAnimationData != null)
+            {
+                float normalized = evt == Moon.Timeline.EventId.EntityStop ? 1f : -1f;
+                foreach (Event marker in MarkerEvents ?? new List<Event>())
+                    if (marker.Id == evt)
+                        normalized = marker.NormalizedTime;
+                found = normalized >= 0f;
+                if (found)
+                    time = PlayedTimeOf(normalized);
+            }
+
             return found;
         }
 
@@ -219,8 +266,20 @@ namespace Moon
             }
         }
 
+        /// <summary>Orders the scaling intervals and keeps them apart, within the animation.</summary>
         public void UpdateIntervals()
         {
+            if (ScalingAllowedIntervals == null)
+                return;
+            ScalingAllowedIntervals.Sort((a, b) => a.NormalizedStart.CompareTo(b.NormalizedStart));
+            float end = 0f;
+            foreach (ScalingInterval interval in ScalingAllowedIntervals)
+            {
+                interval.NormalizedStart = Math.Clamp(interval.NormalizedStart, end, 1f);
+                interval.NormalizedDuration = Math.Clamp(interval.NormalizedDuration, 0f, 1f - interval.NormalizedStart);
+                end = interval.NormalizedEnd;
+            }
+            UpdatePreviewDuration();
         }
 
         public float SnapNormalizedTime(float value)
@@ -249,34 +308,74 @@ namespace Moon
         }
 
 
+        /// <summary>The played duration: the animation's length at the speeds of the intervals.</summary>
         private void UpdatePreviewDuration()
         {
+            if (LoadedAnimationData == null)
+                return;
+            m_previewDuration = PlayedTimeOf(1f);
+            m_shouldUpdatePreviewDuration = false;
         }
 
+        /// <summary>Seconds the animation takes from its start to that normalized time, at the speeds of the intervals.</summary>
+        private float PlayedTimeOf(float normalizedTime)
+        {
+            float time = 0f;
+            for (float t = 0f; t < normalizedTime;)
+            {
+                GetNextIntervalFrom(t, out _, out float end, out _);
+                end = Math.Min(end, normalizedTime);
+                time += (end - t) * AnimationOriginalDuration / GetSpeedForNormalizedTime(t);
+                t = end;
+            }
+            return time;
+        }
+
+        /// <summary>The interval at a normalized time: the scaling interval holding it, else the span from it to the next one (or the end).</summary>
         public void GetNextIntervalFrom(float time, out float start, out float end, out bool scalable)
         {
             start = time;
             end = 1f;
             scalable = false;
+            foreach (ScalingInterval interval in ScalingAllowedIntervals ?? new List<ScalingInterval>())
+            {
+                if (time >= interval.NormalizedStart && time < interval.NormalizedEnd)
+                {
+                    (start, end, scalable) = (interval.NormalizedStart, interval.NormalizedEnd, true);
+                    return;
+                }
+                if (interval.NormalizedStart > time && interval.NormalizedStart < end)
+                    end = interval.NormalizedStart;
+            }
         }
 
         public float GetSpeedForNormalizedTime(float time)
         {
-            return 1f;
+            GetNextIntervalFrom(time, out _, out _, out bool scalable);
+            return scalable && EffectiveSpeed > 0f ? EffectiveSpeed : Speed;
         }
 
+        /// <summary>Adds a marker event under a new id (from 200 on).</summary>
         public EntityId AddNewEvent()
         {
-            return EntityId.Invalid;
+            MarkerEvents ??= new List<Event>();
+            int id = 200;
+            foreach (Event marker in MarkerEvents)
+                id = Math.Max(id, marker.Id + 1);
+            MarkerEvents.Add(new Event { Id = id, Title = $"Event {id}" });
+            return EntityId.From(id);
         }
 
         public void RemoveEventById(EntityId id)
         {
-            
+            MarkerEvents?.RemoveAll(marker => marker.Id == id.Value);
         }
 
+        /// <summary>Records where the animation was at a time of the scenario (playback data for previews and snapping).</summary>
         public void RegisterCustomPreview(float time, float normalizedTime)
         {
+            (m_scenarioPlaybackData ??= new List<ScenarioPlaybackData>()).Add(new ScenarioPlaybackData(time, normalizedTime));
+            m_currentPlaybackDataVersion++;
         }
 
         public float GetNormalizedPreviewTimeForTime(float time)

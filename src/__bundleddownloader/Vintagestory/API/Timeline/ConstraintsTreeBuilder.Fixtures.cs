@@ -103,6 +103,9 @@ namespace Moon.Timeline
 			set => m_name = value;
 		}
 
+		/// <summary>Named as the timeline's entities are: "hash :: name".</summary>
+		string ITimelineItem.Name => $"{Hash} :: {m_name}";
+
 		public Func<ContextNode, bool> HasCustomContentEnd { get; set; }
 
 		public TimelineInstanceContents Contents { get; } = new TimelineInstanceContents();
@@ -123,8 +126,22 @@ namespace Moon.Timeline
 		void ITimelineEntity.Do(EntityAction action)
 		{
 			Do(action);
+			if (action == EntityAction.Start)
+				Begin();
 			if (action == EntityAction.Stop)
 				Contents.Finish(Context);
+		}
+
+		/// <summary>
+		/// At its start the instance takes what was set up after its clip was added: its custom content end, and a fixed
+		/// length from its record in its parent instance (its content then ends that long after its start).
+		/// </summary>
+		private void Begin()
+		{
+			PlaybackHandle.ClipData.HasCustomGroupContentEnd = HasCustomContentEnd != null && HasCustomContentEnd(Context);
+			float length = (ITimelineEntityParent as VirtualMoonTimeline)?.GetTimelineItemRecordForSafe(EntityId)?.PreCalculatedLength ?? -1f;
+			if (length >= 0f)
+				TimelineEntity.PostEventAtLocalTimeImpl?.Invoke(PlaybackHandle, EventId.ContentEnd, length);
 		}
 	}
 

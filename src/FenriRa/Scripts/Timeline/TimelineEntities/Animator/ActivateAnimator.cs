@@ -31,22 +31,26 @@ namespace Moon.Timeline
 
         public MoonReference<GameObject> GetGameObjectTarget()
         {
-            return null;
+            return Target;
         }
 
         public bool ShouldUpdateWhileDisabled => false;
 
         public override void SynchronizePad(MoonTimeline timeline, TimelineItemRecord record, TimelineEntity entity, Constraint type)
         {
+            TimelineUtil.AddPadMoonReferenceById(timeline, record, ref Target, 0, type);
         }
 
         public GameObject GetDynamicGraphicTarget()
         {
-            return null;
+            return Target?.Value;
         }
 
         protected override void OnStartPlayback()
         {
+            m_targetGameObject = Target?.GetValueOrMultipurpose<GameObject>(Context?.AnimationContext ?? GraphicUpdateSkipContext.EmptyInstance);
+            if (m_targetGameObject != null)
+                m_targetGameObject.SetActive(Enabled);
         }
     }
 }

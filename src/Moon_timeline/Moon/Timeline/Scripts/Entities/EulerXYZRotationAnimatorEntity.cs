@@ -75,7 +75,9 @@ namespace Moon.Timeline
 		/// <inheritdoc />
 		protected override void OnStartPlayback()
 		{
+			base.OnStartPlayback();
 			SetupInitialValues();
+			m_time = 0f;
 		}
 
 		private void SetupInitialValues()
@@ -97,6 +99,14 @@ namespace Moon.Timeline
 		/// <inheritdoc />
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_canUpdate || EffectiveTransform == null)
+			{
+				return;
+			}
+
+			// The value is the local time in seconds (as when sampled in the editor): 0 to 1 spans the curves' keyed portion, which Loop repeats.
+			m_time += deltaTime;
+			OnTimelineSample(Loop ? m_time % 1f : m_time);
 		}
 
 		public void OnStartTimelineSample()

@@ -85,16 +85,37 @@ namespace Moon.Timeline
 		/// <inheritdoc />
 		protected override void OnStartPlayback()
 		{
+			m_time = 0f;
+			m_playing = true;
+			m_eventStart?.Invoke();
+;
 		}
 
 		/// <inheritdoc />
 		protected override void OnStopPlayback()
 		{
+			End();
 		}
 
 		/// <inheritdoc />
 		public override void OnUpdateEntity(float deltaTime)
 		{
+			if (!m_playing)
+				return;
+			m_time += deltaTime;
+			// a positive duration ends it before its clip does
+			if (m_duration > 0f && m_time >= m_duration)
+				End();
+			else
+				m_eventStay?.Invoke();
+		}
+
+		private void End()
+		{
+			if (!m_playing)
+				return;
+			m_playing = false;
+			m_eventEnd?.Invoke();
 		}
 
 		/// <inheritdoc />

@@ -35,6 +35,7 @@ namespace Moon.Timeline.Tests
 
         public override void Do(EntityAction action)
         {
+            base.Do(action);
         }
     }            
 }
