@@ -1,4 +1,4 @@
-// Plain stand-ins for Moon subsystems outside the timeline (animation system, trails, transform follow): the state their callers set and read, no behaviour.
+// Plain stand-ins for Moon subsystems outside the timeline (animation system, trails, transform follow): they keep the state their callers set and read.
 using UnityEngine;
 
 namespace Moon

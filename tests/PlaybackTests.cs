@@ -114,6 +114,21 @@ namespace Moon.Timeline.Tests
 		}
 
 		[Fact]
+		public void DestroyingAPlayingTimelineStopsIt()
+		{
+			EnableTimelineSystem();
+			var (timeline, _, _, _) = Build();
+			Play(timeline);
+			Frames(3);
+			SolvedTimeline solution = timeline.Solved;
+			Object.Destroy(timeline.gameObject);
+
+			Assert.Contains("Stop Timeline", Heard);
+			Assert.True(solution.IsDisposed);
+			Assert.False(Moon.Play.PlayerSingleton.IsPlaybackActive(solution));
+		}
+
+		[Fact]
 		public void StopEndsEveryPlayingEntityAndTheTimeline()
 		{
 			EnableTimelineSystem();

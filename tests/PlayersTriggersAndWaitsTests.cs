@@ -39,7 +39,7 @@ namespace Moon.Timeline.Tests
 			MoonTimeline timeline = NewTimeline();
 			var animator = new GameObject("Rig").AddComponent<MoonAnimator>();
 			animator.SetFloat("Blend", 7f);
-			var f = Add<FloatAnimator>(timeline, "F", AtStart, Length(1f));
+			var f = Add<FloatAnimator>(timeline, "F", On(EntityId.Parent, EventId.EntityStart, 0.25f), Length(1f));
 			f.Curve = AnimationCurve.Linear(0f, 0f, 1f, 10f);
 			var p = Add<FloatAnimationParameterAnimator>(timeline, "P", AtStart, Length(2f));
 			(p.MoonAnimator, p.FloatAnimationParameter, p.Curve, p.ResetToDefaultOnAborted) = (new(animator), new FloatAnimationParameter { Name = "Blend" }, AnimationCurve.Linear(0f, 0f, 2f, 4f), true);
@@ -55,8 +55,8 @@ namespace Moon.Timeline.Tests
 			Play(timeline);
 
 			Frames(4, Dt);
-			Assert.Equal(5f, f.CurrentValue, 4);
-			Assert.Equal(5f, (float)f.GetResolverForType<float>().Resolve(f), 4);
+			Assert.Equal(2.5f, f.CurrentValue, 4);
+			Assert.Equal(2.5f, (float)f.GetResolverForType<float>().Resolve(f), 4);
 			Assert.Equal(1f, animator.GetFloat("Blend"), 4);
 			IActiveAnimation played = a.ActiveAnimation;
 			Assert.Equal((3, 0.5f, 0.25f), (played.Priority, played.AdditiveWeight, played.NormalizedTime));

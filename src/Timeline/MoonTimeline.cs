@@ -111,6 +111,13 @@ namespace Moon.Timeline {
 
 		public void StopPlayback() => StopPlaybackViaTheLoop?.Invoke(this);
 
+		/// <summary>A timeline destroyed while it plays stops, and its solution goes back to its pool.</summary>
+		protected override void OnDestroy() {
+			StopPlayback();
+			m_solved?.Dispose();
+			base.OnDestroy();
+		}
+
 		public void PausePlayback() => PausePlaybackViaTheLoop?.Invoke(this);
 
 		public void ResumePlayback() => ResumePlaybackViaTheLoop?.Invoke(this);

@@ -430,7 +430,7 @@ namespace Moon.Timeline
 				if (m_clips[i].Container == group && IsClipPlaying((ClipIndex)i))
 					return;
 			for (int i = m_recordCursor; i < AllRecords.Length; i++)
-				if (m_clips[AllRecords[i].ClipIndex].Container == group)
+				if (m_clips[AllRecords[i].ClipIndex].Container == group && (AllRecords[i].Time.Index != EventId.EntityStop || IsClipPlaying(AllRecords[i].ClipIndex)))
 					return;
 			Fire(group, EventId.ContentEnd, time);
 		}
@@ -494,19 +494,8 @@ namespace Moon.Timeline
 		public double Duration => Data.Duration;
 		public bool IsInfinite => double.IsInfinity(Data.Duration);
 		public TimeSpan EstimatedDuration => IsInfinite ? TimeSpan.MaxValue : TimeSpan.FromSeconds(Data.Duration);
-		public ClipPlay Play => new(m_solution, m_index);
-	}
-
-	public readonly struct ClipPlay
-	{
-		private readonly SolvedTimeline m_solution;
-		private readonly ClipIndex m_index;
-
-		public ClipPlay(SolvedTimeline solution, ClipIndex index)
-		{
-			m_solution = solution;
-			m_index = index;
-		}
+		/// <summary>The clip's playback: its local time and speed.</summary>
+		public TimelineClip Play => this;
 
 		/// <summary>Seconds since the clip started (frozen while paused or stopped).</summary>
 		public double LocalTime => m_solution.Status[m_index] == AnimatorPlayState.Playing

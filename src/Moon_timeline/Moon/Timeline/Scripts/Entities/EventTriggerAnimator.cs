@@ -88,7 +88,7 @@ namespace Moon.Timeline
 			m_time = 0f;
 			m_playing = true;
 			m_eventStart?.Invoke();
-;
+			m_eventStartWithTriggerInfo?.Invoke(this);
 		}
 
 		/// <inheritdoc />
