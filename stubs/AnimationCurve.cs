@@ -38,16 +38,6 @@ namespace UnityEngine
 
         public int length => m_keys.Count;
 
-        /// <summary>Adds a key; returns its index, or -1 if a key already sits at that time (as Unity).</summary>
-        public int AddKey(Keyframe key)
-        {
-            var i = 0;
-            while (i < m_keys.Count && m_keys[i].time < key.time) i++;
-            if (i < m_keys.Count && m_keys[i].time == key.time) return -1;
-            m_keys.Insert(i, key);
-            return i;
-        }
-
         public float Evaluate(float time)
         {
             var n = m_keys.Count;

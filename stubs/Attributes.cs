@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine API (UnityEngine): serialization and inspector attributes, ISerializationCallbackReceiver,
-// and the UnityEngine sub-namespaces the runtime's files import but take nothing from.
+// Stand-in for the Unity engine API (UnityEngine): serialization and inspector attributes, ISerializationCallbackReceiver.
 using System;
 
 namespace UnityEngine
@@ -47,11 +46,3 @@ namespace UnityEngine.Serialization
         public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
     }
 }
-
-// Imported by the runtime's files, nothing used from them: one internal marker each so the namespaces exist.
-namespace UnityEngine.Assertions { internal static class AssertionsNamespace { } }
-namespace UnityEngine.Events { internal static class EventsNamespace { } }
-namespace UnityEngine.Playables { internal static class PlayablesNamespace { } }
-namespace UnityEngine.Pool { internal static class PoolNamespace { } }
-namespace UnityEngine.Profiling { internal static class ProfilingNamespace { } }
-namespace UnityEngine.Rendering { internal static class RenderingNamespace { } }

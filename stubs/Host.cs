@@ -62,11 +62,8 @@ namespace UnityEngine
             return (T)go.Attach(c);
         }
 
-        /// <summary>The key goes down: GetKeyDown in the next Step, GetKey from then on until released.</summary>
+        /// <summary>The key goes down: GetKeyDown in the next Step.</summary>
         public static void PressKey(KeyCode key) => Input.Press(key);
-
-        /// <summary>The key goes up: GetKeyUp in the next Step.</summary>
-        public static void ReleaseKey(KeyCode key) => Input.Release(key);
 
         private static bool Runs(MonoBehaviour s) => !s.m_destroyed && s.enabled && s.gameObject.activeInHierarchy;
 

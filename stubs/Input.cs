@@ -10,32 +10,26 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
     }
 
-    /// <summary>Keys are sampled at the start of each Host.Step: GetKeyDown/GetKeyUp hold for that one step.</summary>
+    /// <summary>Keys pressed by the host go down at the start of the next Host.Step: GetKeyDown holds for that one step.</summary>
     public static class Input
     {
-        private static readonly HashSet<KeyCode> s_held = new(), s_pressed = new(), s_released = new();
-        private static HashSet<KeyCode> s_frameHeld = new(), s_frameDown = new(), s_frameUp = new();
+        private static readonly HashSet<KeyCode> s_pressed = new();
+        private static HashSet<KeyCode> s_frameDown = new();
 
-        public static bool GetKey(KeyCode key) => s_frameHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_frameDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_frameUp.Contains(key);
 
-        internal static void Press(KeyCode key) { if (s_held.Add(key)) s_pressed.Add(key); }
-        internal static void Release(KeyCode key) { if (s_held.Remove(key)) s_released.Add(key); }
+        internal static void Press(KeyCode key) => s_pressed.Add(key);
 
         internal static void BeginFrame()
         {
-            s_frameHeld = new HashSet<KeyCode>(s_held);
             s_frameDown = new HashSet<KeyCode>(s_pressed);
-            s_frameUp = new HashSet<KeyCode>(s_released);
             s_pressed.Clear();
-            s_released.Clear();
         }
 
         internal static void Reset()
         {
-            s_held.Clear(); s_pressed.Clear(); s_released.Clear();
-            s_frameHeld.Clear(); s_frameDown.Clear(); s_frameUp.Clear();
+            s_pressed.Clear();
+            s_frameDown.Clear();
         }
     }
 
