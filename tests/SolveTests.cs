@@ -31,6 +31,13 @@ namespace Moon.Timeline.Tests
 			Assert.Equal(clipB.StartNodeIndex, solution.FindMatchingStartNodeIndex(b.EntityId));
 			Assert.Equal(solution.Clips[0].StartNodeIndex, solution.FirstStartNodeIndex());
 
+			Assert.True(clipB.TryGetEvent(EntityEvent.End, out EventIndex end));
+			Assert.Equal(clipB.Index, solution.Events[end].ClipIndex);
+			Assert.False(clipB.TryGetEvent(EntityEvent.ContentEnd, out _));
+			Assert.True(solution.Clips[0].IsRoot() && !clipB.IsRoot());
+			Assert.EndsWith("LayeredGroup " + timeline.Name, solution.Clips[0].GetName());
+			Assert.Equal(typeof(WaitTimelineEntity).ToString(), clipB.GetName());
+
 			var eventNodes = new List<int>();
 			foreach (int node in solution.EventsOfClip(clipB))
 				eventNodes.Add(node);
@@ -85,6 +92,12 @@ namespace Moon.Timeline.Tests
 			Assert.StartsWith($"Target{handle.ClipIndex} ", printed.ToString());
 			Assert.Contains("(at 0.2", printed.ToString());
 			Assert.Contains("Offset(0.2000)", record.ToString());
+			Assert.Contains("Clip(Moon.Timeline.WaitTimelineEntity)", record.ToString(solution));
+
+			printed.Clear();
+			SolvedTimeline.PrintQueue("Queue", printed, 0, solution, new List<ActionRecord> { record });
+			Assert.Contains($"Event{solution.Events[0].Index} => Node{solution.Events[0].NodeIndex} @Clip0 => (Event", printed.ToString());
+			Assert.Contains("has been handled", printed.ToString());
 
 			timeline.StopPlayback();
 			Assert.True(handle.IsClipStopped());

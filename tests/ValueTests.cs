@@ -27,6 +27,10 @@ namespace Moon.Timeline.Tests
 			Assert.Equal(0.25f, item.WithTimeOffset(0.25f).TimeOffset);
 			Assert.Equal(item.EntityId, item.WithTimeOffset(0.25f).EntityId);
 
+			var custom = new CustomTimelineConstraint(EntityId.From(2), EventId.EntityStop, 0.75f);
+			Assert.Equal((EntityId.From(2), EventId.EntityStop, 0.75f), (custom.ConstrainedTo, custom.EventId, custom.TimeOffset));
+			Assert.Equal(Constraint.End, ((IConstraint)custom).TargetAction);
+
 			Assert.False(TimelineItemConstraint.ParentStart.IsConstrainedToParentEnd());
 			Assert.True(TimelineItemConstraint.ParentEnd.IsConstrainedToParentEnd());
 			Assert.Equal(EntityEvent.Start, TimelineItemConstraint.ParentStart.Event);

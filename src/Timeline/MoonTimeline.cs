@@ -6,7 +6,7 @@ namespace Moon.Timeline {
 	/// A timeline on a GameObject: it holds one record per child entity (its id, the item and the constraints on
 	/// its start and end), is built into a <see cref="ConstraintsTree"/>, solved and played by the timeline loop.
 	/// </summary>
-	public partial class MoonTimeline : TimelineEntity, ITimelineScope, ITimelineGroup {
+	public partial class MoonTimeline : TimelineEntityGroup, ITimelineScope, ITimelineGroup {
 		[SerializeField] private List<TimelineItemRecord> m_records = new();
 		[SerializeField] private bool m_hasCustomContentEnd;
 		[SerializeField] private float m_timescale = 1f;

@@ -5,7 +5,7 @@ using Moon.Timeline.Constraints;
 using UnityEngine;
 
 namespace Moon.Timeline {
-	public class TimelineEntity : MonoBehaviour, ITimelineEntity, IUpdateHandlerWithExecutionOrderOffset, ISuspendable {
+	public class TimelineEntity : MonoBehaviour, ITimelineEntity, IUpdateHandlerWithExecutionOrderOffset, ISuspendable, ICall {
 		public static bool DebugTimeline;
 
 		[HideInInspector]
