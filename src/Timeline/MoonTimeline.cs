@@ -67,10 +67,7 @@ namespace Moon.Timeline {
 		/// Adds a child entity with its constraints, under a new id.
 		/// </summary>
 		public TimelineItemRecord AddEntity(ITimelineItem item, TimelineConstraint start, TimelineConstraint end) {
-			int id = 0;
-			foreach (TimelineItemRecord r in m_records)
-				id = System.Math.Max(id, r.Id.Value);
-			var record = new TimelineItemRecord(item, this) { Id = EntityId.From(id + 1), StartConstraint = start, EndConstraint = end };
+			var record = new TimelineItemRecord(item, this) { Id = this.GetNextEntityId(), StartConstraint = start, EndConstraint = end };
 			item.EntityId = record.Id;
 			item.ITimelineEntityParent = this;
 			m_records.Add(record);

@@ -14,9 +14,7 @@ namespace Moon.Timeline
 			foreach (TimelineRegistryChunkRecord record in Items ?? new List<TimelineRegistryChunkRecord>())
 			{
 				if (record?.TimelineItem != null)
-					fn.AddClip(self, new ClipDef(record.TimelineItem, record.Id,
-						record.StartConstraint != null ? TimelineItemConstraint.From(record.StartConstraint) : TimelineItemConstraint.ParentStart,
-						record.EndConstraint != null ? TimelineItemConstraint.From(record.EndConstraint) : TimelineItemConstraint.Unconstrained(record.Id)), ctx);
+					fn.AddClip(self, ClipDef.For(record), ctx);
 			}
 		}
 

@@ -82,5 +82,10 @@ namespace Moon.Timeline
 		}
 
 		public EntityId Id => EntityId;
+
+		/// <summary>The clip of a scope's record: a start left unset starts with the parent, an end left unset is unconstrained.</summary>
+		public static ClipDef For(TimelineItemRecord record) => new(record.TimelineItem, record.Id,
+			record.StartConstraint != null ? TimelineItemConstraint.From(record.StartConstraint) : TimelineItemConstraint.ParentStart,
+			record.EndConstraint != null ? TimelineItemConstraint.From(record.EndConstraint) : TimelineItemConstraint.Unconstrained(record.Id));
 	}
 }

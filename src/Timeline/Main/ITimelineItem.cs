@@ -60,14 +60,7 @@ namespace Moon.Timeline
 		ClipDef Factory() => new(this, EntityId, TimelineItemConstraint.ParentStart,
 			new TimelineItemConstraint(EntityId.Self, EntityEvent.ContentEnd, 0f, ConstraintFlag.None));
 
-		TimelineItemRecord GetTimelineItemRecordFor(EntityId id)
-		{
-			if (this is IItemsProvider<ITimelineItemRecord> items)
-				for (int i = 0; i < items.Count; i++)
-					if (items[i] is TimelineItemRecord record && record.Id == id)
-						return record;
-			return null;
-		}
+		TimelineItemRecord GetTimelineItemRecordFor(EntityId id) => (this as ITimelineScope).GetItemRecordFor(id) as TimelineItemRecord;
 
 		/// <summary>The entity's playback handle follows its solution's root clip.</summary>
 		void SetSolved(SolvedTimeline solved) => PlaybackHandle = solved != null ? new PlaybackHandle(solved, (ClipIndex)0) : default;

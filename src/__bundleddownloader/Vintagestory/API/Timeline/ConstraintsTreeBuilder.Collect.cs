@@ -48,9 +48,7 @@ namespace Moon.Timeline
 				for (int i = 0; i < scope.Count; i++)
 				{
 					if (scope[i] is TimelineItemRecord record && record.TimelineItem != null)
-						this.AddClip(clipIndex, new ClipDef(record.TimelineItem, record.Id,
-							record.StartConstraint != null ? TimelineItemConstraint.From(record.StartConstraint) : TimelineItemConstraint.ParentStart,
-							record.EndConstraint != null ? TimelineItemConstraint.From(record.EndConstraint) : TimelineItemConstraint.Unconstrained(record.Id)));
+						this.AddClip(clipIndex, ClipDef.For(record));
 				}
 			}
 
