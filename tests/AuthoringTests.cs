@@ -31,7 +31,11 @@ namespace Moon.Timeline.Tests
 			EntityId secondId = scope.AddChild(second);
 			VirtualMoonTimeline nested = scope.AddVirtualTimeline(first, "Nested");
 			var inner = new Driven { Name = "Inner" };
-			nested.AddChild(inner);
+			EntityId innerId = nested.AddChild(inner);
+			var late = new Driven { Name = "Late" };
+			nested.AddChild(late);
+			nested.GetTimelineItemRecordFor(late).StartConstraint = On(innerId, EventId.EntityStop);
+			nested.GetTimelineItemRecordFor(late).EndConstraint = On(EntityId.Parent, EventId.EntityStop);
 
 			scope.GetTimelineItemRecordFor(first).SetConstraint(Constraint.End, Length(1f));
 			scope.GetTimelineItemRecordFor(second).SetConstraint(Constraint.End, On(firstId, EventId.EntityStop, 2f));
@@ -45,6 +49,12 @@ namespace Moon.Timeline.Tests
 
 			scope.PostEvent(EventId.EntityStop);
 			Assert.Equal((false, true, false), (first.ShouldUpdate, second.ShouldUpdate, inner.ShouldUpdate));
+			Assert.True(scope.PostEvent(NewTimeline(), firstId, EventId.EntityStop));
+			Assert.Equal((true, false), (inner.ShouldUpdate, late.ShouldUpdate));
+			Assert.Empty(Errors);
+			Assert.True(float.IsNaN(scope.ApproximateEvent(EntityId.From(9), EventId.EntityStart)));
+			Assert.Equal("Couldn't find entity record 9", Assert.Single(Errors));
+			Errors.Clear();
 
 			scope.ClearAllEntities();
 			Assert.True(first.Cleared && second.Cleared);
@@ -78,6 +88,37 @@ namespace Moon.Timeline.Tests
 			Assert.Equal(a.EntityId, timeline.GetConstraintForEntity(b.EntityId, Constraint.Start).ConstrainedTo);
 			Assert.Equal(new[] { b.EntityId }, timeline.AllConstraintsConstrainedTo(a.EntityId).Select(c => c.EntityId));
 			Assert.True(timeline.ConstraintReliesOn(timeline.GetConstraintForEntity(b.EntityId, Constraint.Start), timeline.GetConstraintForEntity(a.EntityId, Constraint.End)));
+		}
+
+		[Fact]
+		public void VirtualTimelineChildrenPlayWhenTheQueriesSayAndReplayFromFreshRecords()
+		{
+			EnableTimelineSystem();
+			MoonTimeline holder = NewTimeline("Holder");
+			var scope = new VirtualMoonTimeline();
+			holder.AddEntity(scope, On(EntityId.Parent, EventId.EntityStart, 2f), Nothing);
+			var first = new GameObject("D1").AddComponent<WaitTimelineEntity>();
+			var wait = new GameObject("W").AddComponent<WaitTimelineEntity>();
+			scope.AddChild(first);
+			scope.AddChild(wait);
+			scope.GetTimelineItemRecordFor(first).EndConstraint = Length(1f);
+			scope.GetTimelineItemRecordFor(wait).StartConstraint = On(first.EntityId, EventId.EntityStop, 0.5f);
+			scope.GetTimelineItemRecordFor(wait).EndConstraint = Length(2f);
+			float start = holder.GetTimelineItemStartTime(scope) + scope.GetTimelineItemStartTime(wait);
+			Assert.Equal((3.5f, 5.5f), (start, holder.CalculateTimelineDurationSlow()));
+
+			Play(holder);
+			Frames(15, 0.25f);
+			Assert.Equal(start, wait.PlaybackHandle.GetStartTime(), 6);
+			Frames(7, 0.25f);
+			Assert.True(holder.IsTimelineStopped());
+			Assert.Equal(TimelineItemRecordUtils.EntityPlayState.Finished, scope.GetTimelineItemRecordFor(wait).PlayState);
+
+			Play(holder);
+			Frames(8, 0.25f);
+			holder.StopPlayback();
+			Assert.Equal(TimelineItemRecordUtils.EntityPlayState.NotStarted, scope.GetTimelineItemRecordFor(wait).PlayState);
+			Assert.False(scope.GetTimelineItemRecordFor(wait).GetEvent(EventId.EntityStop, out _));
 		}
 
 		[Fact]

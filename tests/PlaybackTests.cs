@@ -36,6 +36,7 @@ namespace Moon.Timeline.Tests
 			Frames(5);
 			Assert.Contains("Start B", Heard);
 			Assert.Equal(1.5, b.PlaybackHandle.GetStartTime(), 6);
+			Assert.Equal(0.1f, b.CurrentTime, 3);
 
 			Frames(10);
 			Assert.Contains("Stop B", Heard);
@@ -126,6 +127,36 @@ namespace Moon.Timeline.Tests
 			Assert.Contains("Stop Timeline", Heard);
 			Assert.True(solution.IsDisposed);
 			Assert.False(Moon.Play.PlayerSingleton.IsPlaybackActive(solution));
+		}
+
+		[Fact]
+		public void NestedTimelinesReportTheirClipAndStopOnce()
+		{
+			EnableTimelineSystem();
+			MoonTimeline holder = NewTimeline("Holder");
+			var virtualTimeline = new VirtualMoonTimeline();
+			holder.AddEntity(virtualTimeline, On(EntityId.Parent, EventId.EntityStart), Length(5f));
+			var a = new GameObject("A").AddComponent<WaitTimelineEntity>();
+			virtualTimeline.AddChild(a);
+			virtualTimeline.GetTimelineItemRecordFor(a).EndConstraint = Length(1f);
+			VirtualMoonTimeline inner = virtualTimeline.AddVirtualTimeline("Inner");
+			var b = new GameObject("B").AddComponent<WaitTimelineEntity>();
+			inner.AddChild(b);
+			inner.GetTimelineItemRecordFor(b).EndConstraint = On(EntityId.Parent, EventId.EntityStop);
+			MoonTimeline nested = new GameObject("G").AddComponent<MoonTimeline>();
+			holder.AddEntity(nested, On(EntityId.Parent, EventId.EntityStart, 0.2f), Nothing);
+			Add<WaitTimelineEntity>(nested, "C", On(EntityId.Parent, EventId.EntityStart), Length(1f));
+			Play(holder);
+
+			Frames(1);
+			Assert.True(nested.IsTimelineStopped());
+			Frames(3);
+			Assert.True(nested.IsTimelinePlaying() && !nested.IsTimelineStopped());
+			Frames(2);
+			holder.StopPlayback();
+			Assert.True(holder.IsTimelineStopped() && nested.IsTimelineStopped());
+			Assert.Equal(new[] { "Stop A", "Stop B", "Stop Inner", "Stop ", "Stop C", "Stop G", "Stop Holder" }, Heard.GetRange(Heard.Count - 7, 7));
+			Assert.Empty(Errors);
 		}
 
 		[Fact]

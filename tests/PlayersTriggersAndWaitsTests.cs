@@ -164,6 +164,7 @@ namespace Moon.Timeline.Tests
 			Frames(10);
 			Assert.Equal(Heard.IndexOf("Stop Fixed") + 1, Heard.IndexOf("Stop Chunked"));
 			Assert.True(fixedLength == null);
+			Assert.Contains("Stop Bloop", Heard);
 		}
 
 		[Fact]

@@ -38,7 +38,7 @@ namespace Moon.Timeline.Tests
 		}
 
 		private void OnFired(ITimelineItem item, ContextNode context, MoonTimelineNotifier.Action action) =>
-			Heard.Add($"{action} {item.Name.Split(" :: ")[^1]}");
+			Heard.Add($"{action} {item?.Name?.Split(" :: ")[^1]}");
 
 		protected static void EnableTimelineSystem() => new GameObject("Timeline system").AddComponent<MoonTimelineSystem>();
 

@@ -87,8 +87,6 @@ namespace Moon.Timeline.Tests
 			Assert.Equal("<self-3>", EntityId.Self.ToString());
 			Assert.Equal(5, (int)EntityId.From(5));
 			Assert.Equal(EntityId.Nothing, EntityId.Invalid);
-			EntityId id = EntityId.From(5).Get<ITimelineItem>();
-			Assert.Equal(EntityId.From(5), id);
 
 			ScopeBitmask scope = ScopeBitmask.Root.Add(new ScopeBitmask(0b100, 1));
 			Assert.True(scope.OverlapsWith(new ScopeBitmask(0, 1)));

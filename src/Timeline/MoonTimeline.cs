@@ -29,11 +29,12 @@ namespace Moon.Timeline {
 			set => m_timescale = (float)value;
 		}
 
-		public bool IsPlaying => m_solved != null && m_solved.IsTimelinePlaying();
+		/// <summary>A root timeline reports its solution's state; a timeline nested in another one, its own clip's.</summary>
+		public bool IsPlaying => m_solved != null ? m_solved.IsTimelinePlaying() : PlaybackHandle.IsClipPlaying();
 
-		public bool IsPlayingOrPaused => m_solved != null && m_solved.IsTimelinePlayingOrPaused();
+		public bool IsPlayingOrPaused => m_solved != null ? m_solved.IsTimelinePlayingOrPaused() : PlaybackHandle.IsClipPlayingOrPaused();
 
-		public bool IsStopped => m_solved == null || m_solved.IsTimelineStopped();
+		public bool IsStopped => m_solved != null ? m_solved.IsTimelineStopped() : !PlaybackHandle.IsClipPlayingOrPaused();
 
 		/// <summary>Seconds from the timeline's start to the end of its content, as solved (infinite while an end waits on an event).</summary>
 		public float Duration {

@@ -33,6 +33,8 @@ namespace Moon.Timeline {
 
 		protected bool m_canUpdate = false;
 
+		private bool m_firstUpdate;
+
 		private SuspendableMask m_suspensionMask;
 
 		private PlaybackHandle m_playback;
@@ -77,6 +79,9 @@ namespace Moon.Timeline {
 		public virtual void OnUpdateEntity(float deltaTime) { }
 
 		public void OnUpdate(float deltaTime) {
+			if (m_firstUpdate && m_playback.IsValid) // only the part of the frame after the entity's start
+				deltaTime = Math.Clamp(m_playback.GetLocalTimeF(), 0f, deltaTime);
+			m_firstUpdate = false;
 			OnUpdateEntity(deltaTime);
 		}
 
@@ -125,7 +130,7 @@ namespace Moon.Timeline {
 
 		public virtual void Do(EntityAction action) {
 			if (action == EntityAction.Start) {
-				m_canUpdate = true;
+				m_canUpdate = m_firstUpdate = true;
 				OnStartPlayback();
 			} else if (action == EntityAction.Stop) {
 				m_canUpdate = false;

@@ -28,6 +28,8 @@ namespace Moon.Timeline
         public string ToString(SolvedTimeline solution)
         {
             var clip = solution.Clips[ClipIndex];
+            if (!NodeIndex.IsValid(SourceNodeIndex)) // a posted event: no node scheduled it
+                return $"Record(Action({Action}), Scope({Scope}), Clip({clip.GetName()}), Offset({TimeOffset:F4}))";
             var node = solution.Nodes[SourceNodeIndex];
 
             return $"Record(Action({Action}), Scope({Scope}), Clip({clip.GetName()}), {node}, Offset({TimeOffset:F4}), Elapsed({node.Time + (node.IsForward ? TimeOffset : -TimeOffset):F4}))";

@@ -53,9 +53,9 @@ namespace Moon.Timeline
             FirstEventIndex = default;
         }
 
+        /// <summary>The clip's end may pass its parent's end (its end constraint overhangs).</summary>
         public bool IsOverhanging =>
-            StopNodeIndex.Timestamp != StartNodeIndex.Timestamp ||
-            StartNodeIndex.TimelineTime <= NodeIndex.TimelineTime_Root;
+            (EndConstraint.Flags & ConstraintFlag.Overhang) != 0;
         public bool IsEndConstrainedLegacy()
         {
             return
@@ -76,13 +76,14 @@ namespace Moon.Timeline
 
             return hasEnd;
 #endif
-            return EntityEvent.ContentEnd.IsSetIn(StopNodeIndex.Events);
+            return TryGetEvent(EntityEvent.ContentEnd, out _);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public bool EndIsConstrained()
         {
-            return StopNodeIndex.EntityId != NodeIndex.NodeEntity_Unconstrained;
+            return EndConstraint.EntityId != NodeIndex.NodeEntity_Unconstrained &&
+                !(EndConstraint.EntityId == EntityId.Self && EndConstraint.Event == EntityEvent.ContentEnd);
         }
 
         public bool TryGetEvent(EntityEvent evt, Span<TimelineEvent> events, out EventIndex eventIndex)

@@ -90,9 +90,9 @@ public readonly struct PlaybackHandle
       return -1;
 
     if (m_playback.Status[ClipIndex] is AnimatorPlayState.Paused)
-      return m_playback.FreezeTime[ClipIndex];
+      return m_playback.FreezeTime[ClipIndex] - GetStartTime();
 
-    return m_playback.Time;
+    return m_playback.Time - GetStartTime();
   }
 
 

@@ -48,7 +48,7 @@ namespace Moon.Timeline
             flags: ConstraintFlag.Absolute | ConstraintFlag.HasOverrideDuration);
 
         public static TimelineItemConstraint Unconstrained(EntityId self) => new TimelineItemConstraint(
-            entityId: default,
+            entityId: NodeIndex.NodeEntity_Unconstrained,
             @event: default,
             timeOffset: 0f,
             flags: ConstraintFlag.Custom);

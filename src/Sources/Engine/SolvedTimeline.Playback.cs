@@ -117,7 +117,7 @@ namespace Moon.Timeline
 				m_nodes[clip.StartNodeIndex].TimeOffset = start;
 				m_nodes[clip.EndNodeIndex].TimeOffset = end;
 				if (!double.IsInfinity(clip.Duration))
-					m_nodes[clip.EndNodeIndex].AnimationOffset = (int)Math.Round(clip.Duration * 1000.0);
+					m_nodes[clip.EndNodeIndex].AnimationOffset = (int)Math.Round(clip.Duration * clip.Timescale * 1000.0); // in the clip's own milliseconds
 			}
 
 			AllRecords = PooledList<ActionRecord>.Emplace(c_capacityDefault);
@@ -220,7 +220,6 @@ namespace Moon.Timeline
 				case EntityId.ParentEndConst:
 					return m_clips[clip].Container;
 				case EntityId.NothingConst:
-				case 0:
 					return ClipIndex.Invalid;
 			}
 
@@ -249,6 +248,8 @@ namespace Moon.Timeline
 		internal void Begin()
 		{
 			CurrentTime = 0.0;
+			for (int i = 1; i < m_clipCount; i++)
+				RecordOf((ClipIndex)i)?.Reset(); // a new playback starts from fresh records
 			Fire((ClipIndex)0, EventId.EntityStart, 0.0);
 		}
 
@@ -331,7 +332,7 @@ namespace Moon.Timeline
 		private void Schedule(ClipIndex clip, int eventId, double time, EventIndex evt)
 		{
 			NodeIndex node = evt != EventIndex.Invalid ? m_events[evt].AssociatedNode : NodeIndex.Invalid;
-			var record = new ActionRecord(clip, node, EntityAction.Event(evt), time, ScopeBitmask.Root);
+			var record = new ActionRecord(clip, node, evt != EventIndex.Invalid ? EntityAction.Event(evt) : EntityAction.Posted(eventId), time, ScopeBitmask.Root);
 			record.Time.Index = eventId;
 			record.SetValues(node, m_clips[clip].Timescale);
 			int position = Math.Max(StableBinarySearchInsertPosition(ref AllRecords, time), m_recordCursor);
@@ -373,6 +374,8 @@ namespace Moon.Timeline
 							RecordOf((ClipIndex)i)?.ParentStopped();
 							Fire((ClipIndex)i, EventId.EntityStop, time);
 						}
+					if (!IsClipPlaying(clip)) // a child's stop ended the content of this clip, which stopped it
+						return;
 					StopClip(clip, time);
 					ScheduleDependents(clip, eventId, time);
 					if (data.Container.IsValid)
@@ -442,11 +445,12 @@ namespace Moon.Timeline
 			m_startTimes[clip] = time;
 			SetClipPlaying(clip);
 			RecordOf(clip)?.Play(Context, false);
-			if (state.Entity == null)
+			(ITimelineEntity entity, ContextNode context) = (state.Entity, Context); // Do may destroy the timeline and dispose this solution
+			if (entity == null)
 				return;
-			state.Entity.PlaybackHandle = new PlaybackHandle(this, clip);
-			state.Entity.Do(EntityAction.Start);
-			MoonTimelineNotifier.NotifyTimelineEvent(state.Entity, Context, MoonTimelineNotifier.Action.Start);
+			entity.PlaybackHandle = new PlaybackHandle(this, clip);
+			entity.Do(EntityAction.Start);
+			MoonTimelineNotifier.NotifyTimelineEvent(entity, context, MoonTimelineNotifier.Action.Start);
 		}
 
 		private void StopClip(ClipIndex clip, double time)
@@ -456,10 +460,11 @@ namespace Moon.Timeline
 			m_freezeTimes[clip] = time;
 			SetClipNotPlaying(clip);
 			RecordOf(clip)?.Stop();
-			if (state.Entity == null)
+			(ITimelineEntity entity, ContextNode context) = (state.Entity, Context);
+			if (entity == null)
 				return;
-			state.Entity.Do(EntityAction.Stop);
-			MoonTimelineNotifier.NotifyTimelineEvent(state.Entity, Context, MoonTimelineNotifier.Action.Stop);
+			entity.Do(EntityAction.Stop);
+			MoonTimelineNotifier.NotifyTimelineEvent(entity, context, MoonTimelineNotifier.Action.Stop);
 		}
 
 		#endregion

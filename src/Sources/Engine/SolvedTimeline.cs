@@ -91,20 +91,20 @@ namespace Moon.Timeline
 			public Queries(SolvedTimeline solution) => m_solution = solution;
 			
 			[CanBeNull]
-			public ClipData GetChildClip<T>(ClipData clip) => m_solution.FindMatchingClip(clip.Parent.EntityId.Get<T>());
+			public ClipData GetChildClip<T>(ClipData clip) => m_solution.FindChildClip<T>(clip.Index, ClipIndex.Invalid);
 
 			[CanBeNull]
 			public ClipData GetChildClips<T>(ClipData clip, List<ClipData> clips)
 			{
 				clips.Clear();
 				
-				EntityIdOf<T> id = clip.Parent.EntityId.Get<T>();
-				clip = m_solution.FindMatchingClip(clip.Parent.EntityId.Get<T>());
+				ClipIndex parent = clip.Index;
+				clip = m_solution.FindChildClip<T>(parent, ClipIndex.Invalid);
 
 				while (!clip.IsNull)
 				{
 					clips.Add(clip);
-					clip = m_solution.FindMatchingClip(id, true);
+					clip = m_solution.FindChildClip<T>(parent, clip.Index);
 				}
 				
 				return clip;
@@ -113,8 +113,7 @@ namespace Moon.Timeline
 			[CanBeNull]
 			public ClipData GetChildClip<T>(ClipIndex clipIndex)
 			{
-				Parent<ITimelineEntity> p = m_solution.Clips[clipIndex].Parent;
-				return m_solution.FindMatchingClip(p.EntityId.Get<T>());
+				return m_solution.FindChildClip<T>(clipIndex, ClipIndex.Invalid);
 			}
 			
 			[CanBeNull]
@@ -690,13 +689,22 @@ namespace Moon.Timeline
 			ClearHandles();
 		}
 		
+		/// <summary>The first clip after <paramref name="after"/> (in clip order) that <paramref name="parent"/> holds and whose item is a <typeparamref name="T"/>.</summary>
+		private ClipData FindChildClip<T>(ClipIndex parent, ClipIndex after)
+		{
+			for (int i = after + 1; i < m_clipCount; i++)
+				if (m_clips[i].Container == parent && m_clips[i].ItemRef?.Value is T)
+					return m_clips[i];
+			return null;
+		}
+
 		public ClipData FindMatchingClip(EntityId id, bool enforce = false)
 		{
 			int i = 0;
 			while (i < this.m_events.Length)
 			{
 				ref ClipData clip = ref (this.Clips[this.m_events[i].ClipIndex]);
-				if (clip.Parent.EntityId == id)
+				if (clip.Parent.EntityId == id && id != EntityId.Nothing) // Nothing: an item in no scope
 					return clip;
 				++i;
 			}
@@ -791,7 +799,7 @@ namespace Moon.Timeline
 
 				foreach (ActionRecord record1 in records)
 				{
-					if (solution.m_clips[record1.ClipIndex]._NodeIndex != eventRootNodeIndex)
+					if (record1.NodeIndex != eventRootNodeIndex)
 						continue;
 
 					sb.Append($"\n  - Target{record1.Time.Index} {record1} ");
@@ -807,7 +815,6 @@ namespace Moon.Timeline
 					}
 
 					printed = true;
-					break;
 				}
 
 				if (printed)

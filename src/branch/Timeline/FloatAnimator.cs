@@ -13,7 +13,7 @@ public class FloatAnimator : TimelineEntity, IDynamicDataProvider, IMoonTypeReso
     public float Time => TickToSeconds(CurrentTime);
 
     /// <summary>The entity's local time in its playback, in ticks (0 outside a playback).</summary>
-    public long CurrentTime => (long)(Math.Clamp(PlaybackHandle.GetLocalTime() - PlaybackHandle.GetStartTime(), 0.0, long.MaxValue / TimeSpan.TicksPerSecond) * TimeSpan.TicksPerSecond);
+    public long CurrentTime => (long)(Math.Clamp(PlaybackHandle.GetLocalTime(), 0.0, long.MaxValue / TimeSpan.TicksPerSecond) * TimeSpan.TicksPerSecond);
 
     public float TickToSeconds(long ticks) => (float)((double)ticks / TimeSpan.TicksPerSecond);
 

@@ -55,22 +55,9 @@ namespace Moon.Timeline
 		public static EntityId NodeEntity_ParentEnd => new(EntityId.ParentEndConst);
 		public static EntityId NodeEntity_Unconstrained => EntityId.Nothing;
 
-		public static readonly double TimelineTime_Root = 0.0;
-
 		public bool Exists => m_value > 0;
 
 		public static bool IsValid(NodeIndex index) => index.m_value > 0;
-
-		/// <summary>What an index alone tells of its node: no node is unconstrained, a node belongs to its clip.</summary>
-		public EntityId EntityId => Exists ? EntityId.Self : NodeEntity_Unconstrained;
-
-		/// <summary>Creation order of the node.</summary>
-		public long Timestamp => m_value - 1;
-
-		public double TimelineTime => Exists ? m_value - 1 : TimelineTime_Root;
-
-		/// <summary>Bitmask of event ids (bit n: event id n) that a node index stands for: none without a node.</summary>
-		public int Events => Exists ? 1 << (int)((m_value - 1) % 32) : 0;
 
 		public TimelineNode ReadNode(TimelineCache cache, out TimelineEvent evt)
 		{
@@ -124,7 +111,7 @@ namespace Moon.Timeline
 	/// </summary>
 	public readonly struct EntityAction : IEquatable<EntityAction>
 	{
-		private const int c_start = -1, c_stop = -2, c_pause = -3, c_resume = -4;
+		private const int c_start = -1, c_stop = -2, c_pause = -3, c_resume = -4, c_posted = -5;
 
 		private readonly int m_value;
 
@@ -136,6 +123,9 @@ namespace Moon.Timeline
 		public static EntityAction Resume => new(c_resume);
 
 		public static EntityAction Event(EventIndex eventIndex) => new(eventIndex.Value);
+
+		/// <summary>An event that a clip posted for later (<see cref="TimelineEntity.PostEventInLocalTime"/>): it has no event node.</summary>
+		public static EntityAction Posted(int eventId) => new(c_posted - eventId);
 
 
 		public bool IsEvent => m_value >= 0;
@@ -153,24 +143,13 @@ namespace Moon.Timeline
 			c_stop => "Stop",
 			c_pause => "Pause",
 			c_resume => "Resume",
+			<= c_posted => "Posted" + (c_posted - m_value),
 			_ => "Event" + m_value
 		};
 
 		public static bool operator ==(EntityAction lhs, EntityAction rhs) => lhs.m_value == rhs.m_value;
 		public static bool operator !=(EntityAction lhs, EntityAction rhs) => lhs.m_value != rhs.m_value;
 		public static explicit operator int(EntityAction action) => action.m_value;
-	}
-
-	/// <summary>
-	/// An entity id typed with the kind of item it names.
-	/// </summary>
-	public readonly struct EntityIdOf<T>
-	{
-		public readonly EntityId Id;
-
-		public EntityIdOf(EntityId id) => Id = id;
-
-		public static implicit operator EntityId(EntityIdOf<T> id) => id.Id;
 	}
 
 	/// <summary>

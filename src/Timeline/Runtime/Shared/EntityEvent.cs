@@ -90,9 +90,6 @@ namespace Moon.Timeline
 
         public EntityId Id => new(Value);
 
-        /// <summary>True when this event's bit is set in a mask of event ids.</summary>
-        public bool IsSetIn(int events) => Value is >= 0 and < 32 && (events & (1 << Value)) != 0;
-
         public bool Equals(EntityEvent other) => Value == other.Value;
         public override bool Equals(object obj) => obj is EntityEvent other && Equals(other);
         public override int GetHashCode() => Value;

@@ -84,8 +84,6 @@ namespace Moon.Timeline
         public static EntityId Invalid => Nothing;
         public static EntityId NewNull => Nothing;
 
-        public readonly EntityIdOf<T> Get<T>() => new(this);
-
         public static EntityId From(int id)
         {
             return new(id);

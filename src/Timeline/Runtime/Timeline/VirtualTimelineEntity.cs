@@ -326,11 +326,12 @@ namespace Moon.Timeline
         #endregion
 
 
-        public void PostEvent(ITimelineScope scope, EntityId id, int eventId)
+        /// <summary>Drives the children waiting on event <paramref name="eventId"/> of entity <paramref name="id"/>; true when one was driven.</summary>
+        public bool PostEvent(ITimelineScope scope, EntityId id, int eventId)
         {
             var editorComponent = this;
             if (editorComponent == null)
-                return;
+                return false;
 
             var EntityIdMap = new Dictionary<int, EntityId>();
             var entityRecords = editorComponent.EntityRecords;
@@ -339,7 +340,7 @@ namespace Moon.Timeline
             {
                 if (attemptsCounter++ > 100)
                 {
-                    return;
+                    return false;
                 }
 
                 var somethingWasPosted = false;
@@ -373,7 +374,8 @@ namespace Moon.Timeline
 
                             if (entity is VirtualMoonTimeline entityEditorContainer)
                             {
-                                entityEditorContainer.PostEvent(scope, EntityId.Parent, eventId); // its children wait on it as their parent
+                                // its children wait on its start or stop (as their parent's), which this event fires
+                                somethingWasPosted |= entityEditorContainer.PostEvent(scope, EntityId.Parent, current.Key.Kind == Constraint.Start ? EventId.EntityStart : EventId.EntityStop);
                             }
                         }
 
@@ -384,7 +386,7 @@ namespace Moon.Timeline
                 // if something was posted - this is the recursive end
                 if (somethingWasPosted)
                 {
-                    break;
+                    return true;
                 }
 
                 // on the way out
@@ -393,7 +395,7 @@ namespace Moon.Timeline
                 Debug.LogError("Entity's parent went invisible, transitioning to parent " + scope.Name);
                 // Down Into Parent
                 scope.PostEvent(eventId);
-                break;
+                return false;
             }
         }
 
@@ -451,7 +453,7 @@ namespace Moon.Timeline
         #region IList
         public override TimelineItemRecord GetTimelineItemRecordFor(EntityId entityId)
         {
-            return entityRecords[entityId.Id];
+            return GetTimelineItemRecordForSafe(entityId);
         }
 
         public TimelineItemRecord GetTimelineItemRecordForSafe(EntityId entityId)

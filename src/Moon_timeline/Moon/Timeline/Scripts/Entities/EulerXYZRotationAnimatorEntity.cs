@@ -28,7 +28,7 @@ namespace Moon.Timeline
 		private int m_toStateGuid;
 
 		/// <summary>The entity's local time in its playback, in seconds (0 outside a playback).</summary>
-		public float Time => Math.Max(0f, (float)(PlaybackHandle.GetLocalTime() - PlaybackHandle.GetStartTime()));
+		public float Time => Math.Max(0f, (float)PlaybackHandle.GetLocalTime());
 
 		/// <summary>
 		/// The keyed portion of a rotation curve: the time of its first key and the span to its last key, which a
