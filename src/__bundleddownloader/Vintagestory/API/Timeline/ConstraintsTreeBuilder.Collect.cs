@@ -39,8 +39,7 @@ namespace Moon.Timeline
 
 			this.CreateEventAndNode(clipIndex, new EventInfo(EntityEvent.Start, 0.0), false, def.StartConstraint);
 			this.CreateEventAndNode(clipIndex, new EventInfo(EntityEvent.End, 0.0), false, def.EndConstraint);
-			TimelineItemConstraint end = def.EndConstraint;
-			if (end.EntityId == NodeIndex.NodeEntity_Unconstrained || end.EntityId == EntityId.Self && end.Event == EntityEvent.ContentEnd)
+			if (!this.m_cache.ClipsBuffer[clipIndex].EndIsConstrained())
 				this.CreateEventAndNode(clipIndex, new EventInfo(EntityEvent.ContentEnd, 0.0)); // the clip ends when its content does
 
 			if (def.Content is ITimelineScope scope)
