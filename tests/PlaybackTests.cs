@@ -47,6 +47,14 @@ namespace Moon.Timeline.Tests
 			Assert.Equal(new[] { "Stop C", "Stop Timeline" }, Heard.GetRange(Heard.Count - 2, 2));
 			Assert.True(timeline.IsTimelineStopped());
 			Assert.False(timeline.IsTimelinePlayingOrPaused());
+
+			var (fast, fastA, _, _) = Build(); // at twice the speed, the entities' time runs with the timeline's
+			fast.Timescale = 2.0;
+			Play(fast);
+			Frames(3);
+			Assert.Equal(0.6f, fastA.CurrentTime, 3);
+			Frames(3);
+			Assert.Equal(1f, fastA.CurrentTime, 3);
 			Assert.Empty(Errors);
 		}
 
@@ -111,7 +119,7 @@ namespace Moon.Timeline.Tests
 			timeline.ResumePlayback();
 			Frames(8);
 			Assert.Contains("Stop A", Heard);
-			Assert.Equal(0.9f, a.CurrentTime, 3);
+			Assert.Equal(1f, a.CurrentTime, 3); // updated up to its stop
 		}
 
 		[Fact]

@@ -104,7 +104,7 @@ namespace Moon.Timeline.Tests
 			Assert.True(cancel.Validate(null));
 
 			Frames(3);
-			Assert.Equal(new[] { "start", "info Cancel", "stay", "stay", "stay", "end" }, log);
+			Assert.Equal(new[] { "start", "info Cancel", "stay", "stay", "stay", "stay", "end" }, log);
 			Assert.False(cancel.Validate(null));
 		}
 

@@ -33,7 +33,7 @@ namespace Moon.Timeline {
 
 		protected bool m_canUpdate = false;
 
-		private bool m_firstUpdate;
+		private double m_updatedLocalTime;
 
 		private SuspendableMask m_suspensionMask;
 
@@ -79,9 +79,11 @@ namespace Moon.Timeline {
 		public virtual void OnUpdateEntity(float deltaTime) { }
 
 		public void OnUpdate(float deltaTime) {
-			if (m_firstUpdate && m_playback.IsValid) // only the part of the frame after the entity's start
-				deltaTime = Math.Clamp(m_playback.GetLocalTimeF(), 0f, deltaTime);
-			m_firstUpdate = false;
+			if (m_canUpdate && m_playback.IsValid && !m_playback.Playback.IsDisposed) { // how far the clip's own time advanced: from its start, up to its stop
+				double localTime = new TimelineClip(m_playback.Playback, m_playback.ClipIndex).LocalTime;
+				deltaTime = (float)Math.Max(0.0, localTime - m_updatedLocalTime);
+				m_updatedLocalTime = localTime;
+			}
 			OnUpdateEntity(deltaTime);
 		}
 
@@ -130,9 +132,12 @@ namespace Moon.Timeline {
 
 		public virtual void Do(EntityAction action) {
 			if (action == EntityAction.Start) {
-				m_canUpdate = m_firstUpdate = true;
+				m_canUpdate = true;
+				m_updatedLocalTime = 0.0;
 				OnStartPlayback();
 			} else if (action == EntityAction.Stop) {
+				if (CanUpdate() && !IsSuspended)
+					OnUpdate(0f); // the part of the frame up to the stop
 				m_canUpdate = false;
 				OnStopPlayback();
 			} else if (action == EntityAction.Pause) {
