@@ -106,7 +106,7 @@ namespace Moon.Timeline
 		{
 			base.OnStartPlayback();
 			SetupInitialValues();
-			AnimationUtils.SetRotation(TransformTarget, AlterRotation, GetCurrentRotation());
+			AnimationUtils.SetRotation(EffectiveTransform, AlterRotation, GetCurrentRotation());
 		}
 
 		[Token(Token = "0x6000208")]
@@ -139,7 +139,7 @@ namespace Moon.Timeline
 			}
 
 			m_timer += ShouldApplyDeltaTimeToSpeed ? deltaTime : 1f;
-			AnimationUtils.SetRotation(TransformTarget, AlterRotation, GetCurrentRotation());
+			AnimationUtils.SetRotation(EffectiveTransform, AlterRotation, GetCurrentRotation());
 		}
 
 		[Token(Token = "0x600020B")]

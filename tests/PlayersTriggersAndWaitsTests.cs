@@ -79,6 +79,10 @@ namespace Moon.Timeline.Tests
 
 			timeline.StopPlayback();
 			Assert.Equal(7f, animator.GetFloat("Blend"));
+			s.RegisterCustomPreview(0f, 0f);
+			s.RegisterCustomPreview(1f, 0.75f);
+			Assert.Equal(1f, s.SnapNormalizedTime(0.75f), 4); // offset from the latest record at or before 1.5s
+			Assert.Equal(0.25f, s.GetNormalizedPreviewTimeForTime(0.5f), 4);
 			Assert.Empty(Errors);
 		}
 

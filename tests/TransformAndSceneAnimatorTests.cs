@@ -94,11 +94,14 @@ namespace Moon.Timeline.Tests
 			(z.TargetTransform, z.LocalStartEulerAngle, z.LocalEndEulerAngle, z.Speed) = (zTarget, 10f, 90f, 100f);
 			var xyz = Add<EulerXYZRotationTweenAnimator>(timeline, "XYZ", Start, Length(5f));
 			(xyz.TargetTransform, xyz.LocalStartEulerAngles, xyz.LocalEndEulerAngles, xyz.Speed) = (Ref(xyzTarget), new MoonVector3(Vector3.zero), new MoonVector3(new Vector3(0f, 90f, 0f)), 15f);
+			var own = Add<EulerXYZRotationTweenAnimator>(timeline, "Own", Start, Length(5f));
+			(own.LocalStartEulerAngles, own.LocalEndEulerAngles, own.Speed) = (new MoonVector3(Vector3.zero), new MoonVector3(new Vector3(0f, 90f, 0f)), 15f);
 			Play(timeline);
 
 			Frames(3);
 			Assert.Equal(40f, zTarget.localRotation.eulerAngles.z, 3);
 			Assert.Equal(45f, xyzTarget.localRotation.eulerAngles.y, 3); // per frame: 3 frames at 15 degrees
+			Assert.Equal(45f, own.transform.localRotation.eulerAngles.y, 3); // without a target, its own transform turns
 			Frames(5);
 			Assert.Equal(90f, zTarget.localRotation.eulerAngles.z, 3);
 			Assert.Equal(90f, xyzTarget.localRotation.eulerAngles.y, 3);
@@ -126,7 +129,9 @@ namespace Moon.Timeline.Tests
 				return animator;
 			}
 			Transform self = Animate("Self", Space.Self, false).TargetTransform, world = Animate("World", Space.World, false).TargetTransform;
-			Transform looped = Animate("Loop", Space.Self, true).TargetTransform;
+			EulerXYZRotationAnimatorEntity loop = Animate("Loop", Space.Self, true);
+			Transform looped = loop.TargetTransform;
+			Assert.Equal(1f, loop.GetAnimationCurveDuration()); // the keyed span, not the key count
 			Play(timeline);
 
 			Frames(5);

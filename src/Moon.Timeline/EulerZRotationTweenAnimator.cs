@@ -66,8 +66,8 @@ namespace Moon.Timeline
 		{
 			Gizmos.color = Color.cyan;
 
-			var localStartPosition = LocalStartEulerAngle.GetValueOrExogenous(HandoverReadStart, AnimationUtils.EmptyTwoPhasedPairsContext);
-			var localEndPosition = LocalEndEulerAngle.GetValueOrExogenous(HandoverReadEnd, AnimationUtils.EmptyTwoPhasedPairsContext);
+			var localStartPosition = LocalStartEulerAngle.GetValueOrExogenous(HandoverReadStart, AnimationUtils.EmptyTwoPhasedPairsContext) * Math.PI / 180;
+			var localEndPosition = LocalEndEulerAngle.GetValueOrExogenous(HandoverReadEnd, AnimationUtils.EmptyTwoPhasedPairsContext) * Math.PI / 180;
 
 			var positionX = TargetTransform != null ? TargetTransform.position.x : 0f;
 			var positionY = TargetTransform != null ? TargetTransform.position.y : 0f;

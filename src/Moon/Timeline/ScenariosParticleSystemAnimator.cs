@@ -80,7 +80,7 @@ namespace Moon.Timeline
 		public override void OnUpdateEntity(float deltaTime)
 		{
 			m_time += deltaTime;
-			AnimationUtils.SetScale(TransformTarget, AlterScale, Curve.Evaluate(m_time));
+			AnimationUtils.SetScale(EffectiveTransform, AlterScale, Curve.Evaluate(m_time));
 		}
 
 		[Token(Token = "0x60001DE")]

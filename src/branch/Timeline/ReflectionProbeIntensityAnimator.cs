@@ -11,6 +11,7 @@ public class ReflectionProbeIntensityAnimator : TimelineEntity, ITimelineGroup, 
     {
         public ReflectionProbe Probe;
         public float OriginalIntensity;
+        public bool OriginalActive;
     }
 
     public ReflectionProbe[] Targets;
@@ -62,7 +63,10 @@ public class ReflectionProbeIntensityAnimator : TimelineEntity, ITimelineGroup, 
     public void ResetProbeTargets()
     {
         foreach (var target in ProbeAnimTargets)
+        {
             target.Probe.intensity = target.OriginalIntensity;
+            target.Probe.gameObject.SetActive(target.OriginalActive);
+        }
     }
 
     /// <summary>Restarts the curve's time.</summary>
@@ -71,7 +75,7 @@ public class ReflectionProbeIntensityAnimator : TimelineEntity, ITimelineGroup, 
         m_time = 0f;
     }
 
-    /// <summary>Adds the targets and the ReflectionProbes below them, with their intensity at that frame.</summary>
+    /// <summary>Adds the targets and the ReflectionProbes below them, with their intensity and active state at that frame.</summary>
     private void InternalFetchRecurse(ClipEntity frame, ReflectionProbe[] targets)
     {
         if (targets == null)
@@ -82,7 +86,7 @@ public class ReflectionProbeIntensityAnimator : TimelineEntity, ITimelineGroup, 
                 continue;
             foreach (var found in target.GetComponentsInChildren<ReflectionProbe>(true))
                 if (!ProbeAnimTargets.Exists(t => t.Probe == found))
-                    ProbeAnimTargets.Add(new ProbeAnimTarget { Probe = found, OriginalIntensity = found.intensity });
+                    ProbeAnimTargets.Add(new ProbeAnimTarget { Probe = found, OriginalIntensity = found.intensity, OriginalActive = found.gameObject.activeSelf });
         }
     }
 

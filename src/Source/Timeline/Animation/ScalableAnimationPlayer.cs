@@ -293,8 +293,9 @@ namespace Moon
 
                 if (m_scenarioPlaybackData != null && m_scenarioPlaybackData.Count > 0)
                 {
-                    foreach (var data in m_scenarioPlaybackData)
+                    for (int i = m_scenarioPlaybackData.Count - 1; i >= 0; i--)
                     {
+                        var data = m_scenarioPlaybackData[i];
                         if (animTime >= data.Time)
                         {
                             float scaledTimeOffset = animTime - data.Time;
@@ -380,7 +381,7 @@ namespace Moon
 
         public float GetNormalizedPreviewTimeForTime(float time)
         {
-            return GetSnappedNormalizedTime();
+            return SnapNormalizedTime(time / AnimationOriginalDuration);
         }
 
         private void GetBestInterval(float time, out int leftIndex, out int rightIndex)

@@ -123,7 +123,7 @@ namespace Moon.Timeline
 
 		public void OnEndTimelineSample()
 		{
-			if (!Application.isPlaying)
+			if (!Application.isPlaying && EffectiveTransform != null)
 			{
 				EffectiveTransform.localRotation = m_currentLocalStartRotation;
 			}
@@ -164,7 +164,7 @@ namespace Moon.Timeline
 					value.x = RotationX.Evaluate(0);
 				}
 
-				duration = RotationX.length;
+				duration = timeEnd;
 			}
 
 			if (EnabledY)
@@ -180,7 +180,7 @@ namespace Moon.Timeline
 				{
 					value.y = RotationY.Evaluate(0);
 				}
-				duration = RotationY.length;
+				duration = timeEnd;
 			}
 
 			if (EnabledZ)
@@ -196,7 +196,7 @@ namespace Moon.Timeline
 				{
 					value.z = RotationZ.Evaluate(0);
 				}
-				duration = RotationZ.length;
+				duration = timeEnd;
 			}
 
 			if (!found)
