@@ -88,6 +88,11 @@ namespace Moon.Timeline.Tests
 			Assert.Equal(a.EntityId, timeline.GetConstraintForEntity(b.EntityId, Constraint.Start).ConstrainedTo);
 			Assert.Equal(new[] { b.EntityId }, timeline.AllConstraintsConstrainedTo(a.EntityId).Select(c => c.EntityId));
 			Assert.True(timeline.ConstraintReliesOn(timeline.GetConstraintForEntity(b.EntityId, Constraint.Start), timeline.GetConstraintForEntity(a.EntityId, Constraint.End)));
+
+			// B's end is a length from its start, so its start may not follow its own stop
+			Assert.Null(timeline.ModifyConstraint(b.EntityId, Constraint.Start, EntityId.Self, EventId.EntityStop, 0f));
+			Assert.Equal(a.EntityId, timeline.GetConstraintForEntity(b.EntityId, Constraint.Start).ConstrainedTo);
+			Assert.Single(Errors);
 		}
 
 		[Fact]

@@ -24,7 +24,8 @@ namespace Moon.Timeline
 					continue;
 				if (ReferenceEquals(current, other))
 					return true;
-				var target = current.ConstrainedTo == EntityId.Self ? OwnerOf(timeline, current) : timeline.GetItemRecordFor(current.ConstrainedTo) as TimelineItemRecord;
+				// a constraint on no record (a copy being checked to replace other) is on other's record
+				var target = current.ConstrainedTo == EntityId.Self ? OwnerOf(timeline, current) ?? OwnerOf(timeline, other) : timeline.GetItemRecordFor(current.ConstrainedTo) as TimelineItemRecord;
 				if (target == null)
 					continue;
 				// a stop follows the end constraint (or the start when there is none); any other event follows the start

@@ -69,6 +69,6 @@ namespace Moon.Timeline
 			return new EntityId(next);
 		}
 
-		private static RNGSession s_random;
+		private static RNGSession s_random = new RNGSession(System.Guid.NewGuid().GetHashCode());
 	}
 }

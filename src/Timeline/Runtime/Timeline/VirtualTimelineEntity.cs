@@ -181,6 +181,8 @@ namespace Moon.Timeline
         public int GetEventId(EntityId entityId, Constraint constraint)
         {
             var record = GetTimelineItemRecordFor(entityId);
+            if (record == null)
+                return -1;
             var etConstraints = record.Constraints;
             for (int i = 0, length = etConstraints.Count; i < length; ++i)
             {
@@ -196,6 +198,8 @@ namespace Moon.Timeline
         public float GetTimeOffset(EntityId entityId, Constraint constraint)
         {
             var record = GetTimelineItemRecordFor(entityId);
+            if (record == null)
+                return float.NaN;
             var etConstraints = record.Constraints;
             for (int i = 0, length = etConstraints.Count; i < length; ++i)
             {
