@@ -55,7 +55,28 @@ namespace Moon.Timeline.Tests
 			Assert.Equal(0.6f, fastA.CurrentTime, 3);
 			Frames(3);
 			Assert.Equal(1f, fastA.CurrentTime, 3);
+
+			MoonTimeline second = NewTimeline("Second");
+			var first = new GameObject("First").AddComponent<StartsNext>();
+			first.Next = second;
+			Add<WaitTimelineEntity>(first, "E", On(EntityId.Parent, EventId.EntityStart), Length(1f));
+			Add<WaitTimelineEntity>(second, "D", On(EntityId.Parent, EventId.EntityStart), Length(1f));
+			TimelineEntity.StartTimelineNextFrame(first, first.TimelineContext);
+			Frames(2);
+			Assert.True(first.IsTimelinePlaying() && second.IsTimelinePlaying());
 			Assert.Empty(Errors);
+		}
+
+		/// <summary>A timeline that, as it starts, asks for another timeline to start next frame.</summary>
+		public class StartsNext : MoonTimeline
+		{
+			public MoonTimeline Next;
+
+			protected override void OnStartPlayback()
+			{
+				base.OnStartPlayback();
+				StartTimelineNextFrame(Next, Next.TimelineContext);
+			}
 		}
 
 		private enum Cue { Burst = 150 }
@@ -120,6 +141,21 @@ namespace Moon.Timeline.Tests
 			Frames(8);
 			Assert.Contains("Stop A", Heard);
 			Assert.Equal(1f, a.CurrentTime, 3); // updated up to its stop
+
+			MoonTimeline holder = NewTimeline("Holder"), nested = NewTimeline("G"); // a nested timeline pauses alone
+			var other = Add<WaitTimelineEntity>(holder, "Other", On(EntityId.Parent, EventId.EntityStart), Length(2f));
+			holder.AddEntity(nested, On(EntityId.Parent, EventId.EntityStart), Nothing);
+			var inner = Add<WaitTimelineEntity>(nested, "Inner", On(EntityId.Parent, EventId.EntityStart), Length(1f));
+			Play(holder);
+			Frames(3);
+			nested.PausePlayback();
+			Frames(5);
+			Assert.Equal(0.8f, other.CurrentTime, 3);
+			Assert.Equal(0.3f, inner.CurrentTime, 3);
+			Assert.True(holder.IsTimelinePlaying() && inner.PlaybackHandle.IsClipPaused());
+			nested.ResumePlayback();
+			Frames(1);
+			Assert.Equal(0.4f, inner.CurrentTime, 3); // its time goes on from its pause
 		}
 
 		[Fact]

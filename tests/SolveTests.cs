@@ -73,6 +73,13 @@ namespace Moon.Timeline.Tests
 			Assert.True(solution.IsDisposed);
 			Assert.Null(timeline.Solved);
 			Assert.Same(solution, SolvedTimeline.Spawn());
+
+			MoonTimeline unbounded = NewTimeline("Unbounded");
+			var key = Add<WaitForKeyTimelineEntity>(unbounded, "Key", On(EntityId.Parent, EventId.EntityStart), Nothing);
+			Add<WaitTimelineEntity>(unbounded, "After", On(key.EntityId, EventId.EntityStop), Nothing);
+			unbounded.Build(unbounded.TimelineContext);
+			SolvedTimeline open = SolvedTimeline.Solve(unbounded, unbounded.TimelineContext);
+			Assert.Equal(System.TimeSpan.MaxValue, new TimelineClip(open, (ClipIndex)2).EstimatedDuration);
 		}
 
 		[Fact]

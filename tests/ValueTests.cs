@@ -96,7 +96,7 @@ namespace Moon.Timeline.Tests
 			Assert.True(scope != ScopeBitmask.Root);
 
 			var tracker = new ScopeBitmaskTracker(ScopeBitmask.Root).LockNext(out ScopeBitmask locked);
-			Assert.Equal(ScopeBitmask.Root, tracker.Current);
+			Assert.Equal(locked, tracker.Current);
 			Assert.Equal(new ScopeBitmask(1, 128), locked);
 		}
 
@@ -122,6 +122,16 @@ namespace Moon.Timeline.Tests
 			states.SetClipNotPlaying((ClipIndex)2, ref head);
 			Assert.Equal((ClipIndex)1, head);
 			Assert.False(states[3].IsActive);
+
+			states.SetClipPlaying((ClipIndex)3, ref head);
+			states.SetClipPlaying((ClipIndex)2, ref head);
+			states.SetClipPlaying((ClipIndex)3, ref head); // already linked: moves to the head
+			Assert.Equal(((ClipIndex)3, (ClipIndex)2, (ClipIndex)1), (head, states[3].NextPlayingClip, states[2].NextPlayingClip));
+			Assert.Equal((ClipIndex)2, states[1].PrevPlayingClip);
+
+			Span<TimelineEvent> events = new TimelineEvent[] { new((EventIndex)0, (ClipIndex)0, EntityEvent.Start) { NextSiblingIndex = (EventIndex)1 }, new((EventIndex)1, (ClipIndex)0, EntityEvent.End) };
+			Assert.False(events[0].Next(events, out TimelineEvent? sibling));
+			Assert.Equal((EventIndex)1, sibling.Value.Index);
 		}
 
 		[Fact]

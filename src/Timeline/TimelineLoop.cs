@@ -40,8 +40,8 @@ namespace Moon.Timeline
 			TimelineEntity.StartPlaybackViaTheLoop = StartPlayback;
 			TimelineEntity.StartTimelineNextFrame = (entity, context) => m_nextFrame.Add((entity, context));
 			TimelineEntity.StopPlaybackViaTheLoop = entity => Route(entity, (s, clip) => s.Stop(clip));
-			TimelineEntity.PausePlaybackViaTheLoop = entity => Route(entity, (s, clip) => s.Pause());
-			TimelineEntity.ResumePlaybackViaTheLoop = entity => Route(entity, (s, clip) => s.Resume());
+			TimelineEntity.PausePlaybackViaTheLoop = entity => Route(entity, (s, clip) => s.Pause(clip));
+			TimelineEntity.ResumePlaybackViaTheLoop = entity => Route(entity, (s, clip) => s.Resume(clip));
 			TimelineEntity.PostEventViaTheLoop = (handle, eventId, time) =>
 				handle.Playback?.Post(handle.ClipIndex, eventId, handle.Playback.CurrentTime - (TimelineClock.Time - time));
 			TimelineEntity.PostEventAtLocalTimeImpl = (handle, eventId, localTime) =>
@@ -75,9 +75,10 @@ namespace Moon.Timeline
 		{
 			TimelineClock.Time += deltaTime;
 
-			foreach ((TimelineEntity entity, ContextNode context) in m_nextFrame.ToArray())
+			(TimelineEntity entity, ContextNode context)[] starting = m_nextFrame.ToArray();
+			m_nextFrame.Clear(); // a timeline starting now may ask for another to start next frame
+			foreach ((TimelineEntity entity, ContextNode context) in starting)
 				StartPlayback(entity, context);
-			m_nextFrame.Clear();
 
 			foreach (SolvedTimeline solution in m_playing.ToArray())
 			{

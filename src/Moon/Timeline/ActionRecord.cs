@@ -45,7 +45,7 @@ namespace Moon.Timeline
             const double gte = +1.0;
             const double leq = -0.9999f;
             var clip = solution.Clips[ClipIndex];
-            var node = solution.Nodes[SourceNodeIndex];
+            var node = NodeIndex.IsValid(SourceNodeIndex) ? solution.Nodes[SourceNodeIndex] : default; // a posted event: no node scheduled it
 
             return
                 $"record(TEST_ARG(Action({Action}), Scope({Scope.D1:X16}, {Scope.D2:X16}), Clip(\"{clip.GetName()}\"), Source(\"{node.ToString(false)}\"), Offset({TimeOffset:F4}), GTE({(node.Speed >= gte ? "true" : "false")}), LEQ({(node.Speed <= leq ? "true" : "false")})))";
@@ -56,7 +56,7 @@ namespace Moon.Timeline
             const double gte = +1.0;
             const double leq = -0.9999f;
             var clip = solution.Clips[ClipIndex];
-            var node = solution.Nodes[SourceNodeIndex];
+            var node = NodeIndex.IsValid(SourceNodeIndex) ? solution.Nodes[SourceNodeIndex] : default; // a posted event: no node scheduled it
 
             return
                 $"record(COM_Action({Action}, {Scope.D1:X16}, {Scope.D2:X16}), clips.{clip.GetName()}, \"{node.ToString(false)}\", {TimeOffset:F4}, {(node.Speed >= gte ? "true" : "false")}, {(node.Speed <= leq ? "true" : "false")}),";

@@ -68,7 +68,7 @@ namespace Moon.Timeline
             ScopeBitmask scope1 = Current;
             scope = scope1;
             scope = new(scope.D1, scope.D2 | 128UL);
-            return new(scope1);
+            return new(scope);
         }
     }
 }

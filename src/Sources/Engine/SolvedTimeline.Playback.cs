@@ -113,7 +113,7 @@ namespace Moon.Timeline
 				ClipData clip = m_clips[i];
 				double start = Estimate((ClipIndex)i, EventId.EntityStart, 0);
 				double end = Estimate((ClipIndex)i, EventId.EntityStop, 0);
-				clip.Duration = end - start;
+				clip.Duration = double.IsInfinity(start) ? double.PositiveInfinity : end - start; // an unbounded start leaves the duration unbounded
 				m_nodes[clip.StartNodeIndex].TimeOffset = start;
 				m_nodes[clip.EndNodeIndex].TimeOffset = end;
 				if (!double.IsInfinity(clip.Duration))
@@ -286,13 +286,16 @@ namespace Moon.Timeline
 				Schedule(clip, eventId, time, EventIndex.Invalid);
 		}
 
-		internal void Pause()
+		/// <summary>Pauses a clip and the clips it holds: the whole timeline for its root clip.</summary>
+		internal void Pause(ClipIndex clip)
 		{
 			if (IsPaused)
 				return;
-			IsPaused = true;
+			IsPaused = clip == 0;
 			for (ClipIndex i = PlayingClipsHead; i != ClipIndex.Invalid; i = ClipStates[i].PlayingIndex)
 			{
+				if (!IsWithin(i, clip) || ClipStates[i].Status != AnimatorPlayState.Playing)
+					continue;
 				m_freezeTimes[i] = CurrentTime;
 				ClipStates.AsSpan()[i].Status = AnimatorPlayState.Paused;
 				ClipStates[i].Entity?.Do(EntityAction.Pause);
@@ -300,17 +303,30 @@ namespace Moon.Timeline
 			}
 		}
 
-		internal void Resume()
+		/// <summary>Resumes a paused clip and the clips it holds (the whole timeline for its root clip); their local time goes on from their pause.</summary>
+		internal void Resume(ClipIndex clip)
 		{
-			if (!IsPaused)
+			if (clip == 0 ? !IsPaused : IsPaused) // a clip resumes only within a running timeline
 				return;
 			IsPaused = false;
 			for (ClipIndex i = PlayingClipsHead; i != ClipIndex.Invalid; i = ClipStates[i].PlayingIndex)
 			{
+				if (!IsWithin(i, clip) || ClipStates[i].Status != AnimatorPlayState.Paused)
+					continue;
+				m_startTimes[i] += CurrentTime - m_freezeTimes[i];
 				ClipStates.AsSpan()[i].Status = AnimatorPlayState.Playing;
 				ClipStates[i].Entity?.Do(EntityAction.Resume);
 				RecordOf(i)?.Resume();
 			}
+		}
+
+		/// <summary>True for <paramref name="holder"/> and the clips it holds, at any depth.</summary>
+		private bool IsWithin(ClipIndex clip, ClipIndex holder)
+		{
+			for (; clip.IsValid; clip = m_clips[clip].Container)
+				if (clip == holder)
+					return true;
+			return false;
 		}
 
 		internal void Stop(ClipIndex clip)

@@ -107,7 +107,7 @@ namespace Moon.Timeline
 					clip = m_solution.FindChildClip<T>(parent, clip.Index);
 				}
 				
-				return clip;
+				return clips.Count > 0 ? clips[0] : null;
 			}
 
 			[CanBeNull]
@@ -496,8 +496,8 @@ namespace Moon.Timeline
 			
 			this.IsDisposed = true;
 			
-			foreach (ClipData clip in this.m_clips) 
-				clip.Dispose();
+			for (int i = 0; i < this.m_clipCount; i++) 
+				this.m_clips[i].Dispose();
 
 			if ((int) this.PlayingClipsHead != -1 && (int) this.PlayingClipsHead < this.ClipStates.Length)
 			{
@@ -673,6 +673,7 @@ namespace Moon.Timeline
 			ActionRecord record1 = default(ActionRecord);
 			record1.TimeOffset = offset;
 			record1.SetValues(stopNode, this.m_clips[index].Timescale);
+			record1.Time.RangeIndex = rangeIndex;
 			int length = StableBinarySearchInsertPosition(ref AllRecords, offset);
 			AllRecords.InsertAt(length, record1);
 			++this.RecordRanges.AsSpan()[rangeIndex].range.From;
@@ -701,7 +702,7 @@ namespace Moon.Timeline
 		public ClipData FindMatchingClip(EntityId id, bool enforce = false)
 		{
 			int i = 0;
-			while (i < this.m_events.Length)
+			while (i < this.m_eventCount)
 			{
 				ref ClipData clip = ref (this.Clips[this.m_events[i].ClipIndex]);
 				if (clip.Parent.EntityId == id && id != EntityId.Nothing) // Nothing: an item in no scope

@@ -7,6 +7,8 @@ namespace Moon.Timeline
         public static void SetClipPlaying(this Span<ClipState> states, ClipIndex index, ref ClipIndex head)
         {
             ref var state = ref states[index];
+            if (state.PrevPlayingClip.IsValid || head == index) // already linked: unlink it first
+                states.SetClipNotPlaying(index, ref head);
             var next = head;
             var prev = state.PrevPlayingClip;
 

@@ -255,8 +255,8 @@ namespace Moon.Timeline
 		{
 			if (parent.Next.Exists)
 			{
-				NodeIndex nodeIndex2 = this.m_cache.NodesBuffer[parent.Next].Next;
-				parent.Next.WriteNode(this.m_cache).Next = nodeIndex;
+				NodeIndex nodeIndex2 = parent.Next;
+				parent.Next = nodeIndex;
 				nodeIndex.WriteNode(this.m_cache).Next = nodeIndex2;
 				return;
 			}

@@ -48,7 +48,7 @@ namespace Moon.Timeline
             evt = default;
             if (Index == events[Index].NextSiblingIndex) return true;
 
-            evt = events[Index.Value];
+            evt = events[NextSiblingIndex.Value];
             return false;
         }
     }
