@@ -253,14 +253,7 @@ namespace Moon.Timeline
 
 		private void ParentNodeAsFirst(ref TimelineNode parent, NodeIndex nodeIndex)
 		{
-			if (parent.Next.Exists)
-			{
-				NodeIndex nodeIndex2 = parent.Next;
-				parent.Next = nodeIndex;
-				nodeIndex.WriteNode(this.m_cache).Next = nodeIndex2;
-				return;
-			}
-			parent.Next = nodeIndex;
+			this.ParentNode(ref parent, nodeIndex); // ParentNode already puts the node first
 		}
 
 		private readonly Dictionary<ITimelineItem, ClipIndex> m_dedupTempDic;
