@@ -8,19 +8,19 @@ namespace Moon.Timeline
 	{
 		public static TComponent GetCommonParent<TComponent>(TComponent left, TComponent right) where TComponent : MonoBehaviour
 		{
-			HashSet<TComponent> hashSet = SharedHandles.Get<HashSet<TComponent>>();
+			HashSet<TComponent> foundParents = SharedHandles.Get<HashSet<TComponent>>();
 			try
 			{
-				TComponent tcomponent;
-				if (TransformExtensions.GetCommonParentRecursive<TComponent>(left, right, ref hashSet, out tcomponent))
+				TComponent commonParent;
+				if (TransformExtensions.GetCommonParentRecursive<TComponent>(left, right, ref foundParents, out commonParent))
 				{
-					return tcomponent;
+					return commonParent;
 				}
 			}
 			finally
 			{
-				hashSet.Clear();
-				SharedHandles.Return<HashSet<TComponent>>(hashSet);
+				foundParents.Clear();
+				SharedHandles.Return<HashSet<TComponent>>(foundParents);
 			}
 			return default(TComponent);
 		}
@@ -32,35 +32,35 @@ namespace Moon.Timeline
 				foundParent = left;
 				return true;
 			}
-			Transform parent = left.transform.parent;
-			Transform parent2 = right.transform.parent;
-			TComponent tcomponent = ((parent != null) ? parent.GetComponent<TComponent>() : default(TComponent));
-			TComponent tcomponent2 = ((parent2 != null) ? parent2.GetComponent<TComponent>() : default(TComponent));
-			bool flag = tcomponent != null;
-			bool flag2 = tcomponent2 != null;
-			if (!flag2 && flag)
+			Transform leftParentTransform = left.transform.parent;
+			Transform rightParentTransform = right.transform.parent;
+			TComponent leftParent = ((leftParentTransform != null) ? leftParentTransform.GetComponent<TComponent>() : default(TComponent));
+			TComponent rightParent = ((rightParentTransform != null) ? rightParentTransform.GetComponent<TComponent>() : default(TComponent));
+			bool hasLeftParent = leftParent != null;
+			bool hasRightParent = rightParent != null;
+			if (!hasRightParent && hasLeftParent)
 			{
 				foundParent = default(TComponent);
 				return false;
 			}
-			if (flag)
+			if (hasLeftParent)
 			{
-				if (!foundParents.Add(tcomponent))
+				if (!foundParents.Add(leftParent))
 				{
-					foundParent = tcomponent;
+					foundParent = leftParent;
 					return true;
 				}
-				if (TransformExtensions.GetCommonParentRecursive<TComponent>(tcomponent, tcomponent2, ref foundParents, out foundParent))
+				if (TransformExtensions.GetCommonParentRecursive<TComponent>(leftParent, rightParent, ref foundParents, out foundParent))
 				{
 					return true;
 				}
 			}
-			if (flag2 && TransformExtensions.GetCommonParentRecursive<TComponent>(left, tcomponent2, ref foundParents, out foundParent))
+			if (hasRightParent && TransformExtensions.GetCommonParentRecursive<TComponent>(left, rightParent, ref foundParents, out foundParent))
 			{
 				return true;
 			}
 			foundParent = default(TComponent);
-			return flag && tcomponent2 != null && TransformExtensions.GetCommonParentRecursive<TComponent>(tcomponent, tcomponent2, ref foundParents, out foundParent);
+			return hasLeftParent && rightParent != null && TransformExtensions.GetCommonParentRecursive<TComponent>(leftParent, rightParent, ref foundParents, out foundParent);
 		}
 	}
 }
