@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Moon.Timeline
 {
 	[Token(Token = "0x2000060")]
-	public class EulerXYZRotationTweenAnimator : TransformAnimatorEntity, IIndeterminateLengthTimelineEntity, global::ITransformTargetOwner, global::ITargetOwner, ITargetProvider, ITimelineItemCreationListener
+	public class EulerXYZRotationTweenAnimator : TransformAnimatorEntity, IIndeterminateLengthTimelineEntity, ITransformTargetOwner, ITargetOwner, ITargetProvider, ITimelineItemCreationListener
 	{
 		[Token(Token = "0x400013E")]
 		[FieldOffset(Offset = "0x70")]
@@ -191,7 +191,7 @@ namespace Moon.Timeline
 
 		[Token(Token = "0x6000211")]
 		[Address(RVA = "0x7F42350", Offset = "0x7F41150", VA = "0x187F42350", Slot = "33")]
-		public override void MakeTimeline(ClipIndex self, ref ConstraintsTreeBuilder fn, ref global::ContextNode ctx)
+		public override void MakeTimeline(ClipIndex self, ref ConstraintsTreeBuilder fn, ref ContextNode ctx)
 		{
 			switch (fn.Type)
 			{

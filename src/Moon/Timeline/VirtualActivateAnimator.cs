@@ -43,7 +43,7 @@ public class VirtualActivateAnimator : ITimelineEntity, ITimelineItem, IUpdateHa
     {
     }
 
-    public UpdateType UpdateType => Moon.UpdateType.Tick;
+    public UpdateType UpdateType => UpdateType.Tick;
 
     public void OnUpdate(float delta)
     {
