@@ -82,11 +82,10 @@ namespace Moon.Timeline
 
 		private void SetupInitialValues()
 		{
-			EulerXYZRotationAnimatorEntity animator = this;
             if (EffectiveTransform != null)
             {
                 m_currentLocalStartRotation = EffectiveTransform.localRotation;
-                animator.LocalStartRotation = new MoonQuaternion(EffectiveTransform.localRotation);
+                LocalStartRotation = new MoonQuaternion(EffectiveTransform.localRotation);
             }
 		}
 
