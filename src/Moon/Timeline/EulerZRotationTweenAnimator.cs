@@ -66,16 +66,16 @@ namespace Moon.Timeline
 		{
 			Gizmos.color = Color.cyan;
 
-			var localStartPosition = LocalStartEulerAngle.GetValueOrExogenous(HandoverReadStart, AnimationUtils.EmptyTwoPhasedPairsContext) * Math.PI / 180;
-			var localEndPosition = LocalEndEulerAngle.GetValueOrExogenous(HandoverReadEnd, AnimationUtils.EmptyTwoPhasedPairsContext) * Math.PI / 180;
+			var startRadians = LocalStartEulerAngle.GetValueOrExogenous(HandoverReadStart, AnimationUtils.EmptyTwoPhasedPairsContext) * Math.PI / 180;
+			var endRadians = LocalEndEulerAngle.GetValueOrExogenous(HandoverReadEnd, AnimationUtils.EmptyTwoPhasedPairsContext) * Math.PI / 180;
 
 			var positionX = TargetTransform != null ? TargetTransform.position.x : 0f;
 			var positionY = TargetTransform != null ? TargetTransform.position.y : 0f;
 			var denominator = 10f;
 
-			Gizmos.DrawWireSphere(new Vector3(positionX + (float)Math.Cos(localStartPosition) / denominator, positionY + (float)Math.Sin(localStartPosition) / denominator), 0.005f);
+			Gizmos.DrawWireSphere(new Vector3(positionX + (float)Math.Cos(startRadians) / denominator, positionY + (float)Math.Sin(startRadians) / denominator), 0.005f);
 			Gizmos.color = Color.white;
-			Gizmos.DrawWireSphere(new Vector3(positionX + (float)Math.Cos(localEndPosition) / denominator, positionY + (float)Math.Sin(localEndPosition) / denominator), 0.005f);
+			Gizmos.DrawWireSphere(new Vector3(positionX + (float)Math.Cos(endRadians) / denominator, positionY + (float)Math.Sin(endRadians) / denominator), 0.005f);
 		}
 	}
 }
