@@ -5,7 +5,7 @@ namespace Moon
 {
 	public class AnimationPlayer : Moon.Timeline.TimelineEntity, Moon.Timeline.ITimelineItemCreationListener, Moon.Timeline.ITargetProvider
 	{
-		public UnityEngine.GameObject ExternalTarget
+		public GameObject ExternalTarget
 		{
 		    get
 		    {
@@ -27,7 +27,7 @@ namespace Moon
 		public AnimationPlayer.StopBehaviourType StopBehaviour;
 		[Moon.Timeline.AutoFillOnCreation(Moon.Timeline.AutoFillOnCreationAttribute.ResolveConflict.PickFirst)]
 		public MoonReference<MoonAnimator> Animator;
-		[UnityEngine.HideInInspector, UnityEngine.SerializeField]
+		[HideInInspector, SerializeField]
 		private MoonAnimation Animation;
 		[Moon.Timeline.AutoFillOnCreation(Moon.Timeline.AutoFillOnCreationAttribute.ResolveConflict.PickFirst)]
 		public MoonReference<MoonAnimation> MoonAnimation;
@@ -35,10 +35,10 @@ namespace Moon
 		public float Speed;
 		public MoonFloat AdditiveWeight;
 		public bool ClipIsStartingPositionForPreview;
-		[UnityEngine.HideInInspector]
+		[HideInInspector]
 		public bool IsRecordingPlayback;
-		[UnityEngine.HideInInspector]
-		public UnityEngine.GameObject PreviewRig;
+		[HideInInspector]
+		public GameObject PreviewRig;
 		/// <summary>The animation it plays: its MoonAnimation reference, else the older serialized Animation.</summary>
 		public MoonAnimation EffectiveAnimation
 		{
@@ -82,7 +82,7 @@ namespace Moon
 			    return result;
 		    }
 		}
-		private System.Nullable<MoonAnimatorLayerName> m_layerName;
+		private MoonAnimatorLayerName? m_layerName;
 		private float m_additiveStrengthMultiplier;
 		protected override void OnDestroy()
 		{
@@ -195,7 +195,7 @@ namespace Moon
 			record.PreCalculatedLength = EffectiveAnimation != null && Speed > 0f ? EffectiveAnimation.Length / Speed : -1f;
 		}
 		/// <summary>Declares its content end (the end of its animation), expected at its animation's length at its speed after its start.</summary>
-		public override void MakeTimeline(Moon.Timeline.ClipIndex self, ref Moon.Timeline.ConstraintsTreeBuilder fn, ref global::ContextNode ctx)
+		public override void MakeTimeline(Moon.Timeline.ClipIndex self, ref Moon.Timeline.ConstraintsTreeBuilder fn, ref ContextNode ctx)
 		{
 			float length = EffectiveAnimation != null && Speed > 0f ? EffectiveAnimation.Length / Speed : -1f;
 			if (length >= 0f)
@@ -215,8 +215,8 @@ namespace Moon
 		public MoonReference<MoonAnimation> Animation;
 		public int Priority;
 		public float Speed;
-		[UnityEngine.HideInInspector]
-		public UnityEngine.GameObject PreviewRig;
+		[HideInInspector]
+		public GameObject PreviewRig;
 		private MoonAnimator m_animator;
 		private IActiveAnimation m_activeAnimation;
 		private float m_additiveStrengthMultiplier;
