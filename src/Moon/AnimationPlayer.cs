@@ -68,18 +68,14 @@ namespace Moon
 		{
 		    get
 		    {
-			    bool result;
-			    result = m_animator != null && m_animator.enabled && m_animator.gameObject.activeInHierarchy;
-			    return result;
+			    return m_animator != null && m_animator.enabled && m_animator.gameObject.activeInHierarchy;
 		    }
 		}
 		public float ResolvedAdditiveWeight
 		{
 		    get
 		    {
-			    float result;
-			    result = AdditiveWeight != null ? AdditiveWeight.GetValueOrExogenous(Context?.AnimationContext) : 0f;
-			    return result;
+			    return AdditiveWeight != null ? AdditiveWeight.GetValueOrExogenous(Context?.AnimationContext) : 0f;
 		    }
 		}
 		private MoonAnimatorLayerName? m_layerName;
