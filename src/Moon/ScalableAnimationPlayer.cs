@@ -26,7 +26,7 @@ namespace Moon
         public class Event:IDragableEventDescriptor, IEventDescriptor
         {
             [Range(0,1)] public float NormalizedTime;
-            [UnityEngine.Min(200)] public int Id;
+            [Min(200)] public int Id;
             public string Title;
 
             private Single m_simulatedTime;
@@ -243,7 +243,7 @@ namespace Moon
             // a marker, or the end, at the speeds of the intervals
             if (!found && LoadedAnimationData != null)
             {
-                float normalized = evt == Moon.Timeline.EventId.EntityStop ? 1f : -1f;
+                float normalized = evt == EventId.EntityStop ? 1f : -1f;
                 foreach (Event marker in MarkerEvents ?? new List<Event>())
                     if (marker.Id == evt)
                         normalized = marker.NormalizedTime;
