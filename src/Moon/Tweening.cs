@@ -117,19 +117,19 @@ namespace Moon
 
 		public Vector3 UpdateTween(float deltaTime)
 		{
-			var t = m_transition;
-			if (t == null)
+			var transition = m_transition;
+			if (transition == null)
 				return m_current;
-			if (t.PerAxis)
+			if (transition.PerAxis)
 			{
 				m_current = new Vector3(
-					MoveTowards(m_current.x, t.To.x, t.Speed.x * deltaTime),
-					MoveTowards(m_current.y, t.To.y, t.Speed.y * deltaTime),
-					MoveTowards(m_current.z, t.To.z, t.Speed.z * deltaTime));
+					MoveTowards(m_current.x, transition.To.x, transition.Speed.x * deltaTime),
+					MoveTowards(m_current.y, transition.To.y, transition.Speed.y * deltaTime),
+					MoveTowards(m_current.z, transition.To.z, transition.Speed.z * deltaTime));
 			}
 			else
 			{
-				m_current = Vector3.MoveTowards(m_current, t.To, t.Speed.x * deltaTime);
+				m_current = Vector3.MoveTowards(m_current, transition.To, transition.Speed.x * deltaTime);
 			}
 			return m_current;
 		}
@@ -137,13 +137,13 @@ namespace Moon
 		/// <summary>The travelled fraction of the distance from start to target, 0..1 (1 when there is nothing to travel).</summary>
 		public float GetTweenNormalizedValue()
 		{
-			var t = m_transition;
-			if (t == null)
+			var transition = m_transition;
+			if (transition == null)
 				return 0f;
-			float total = (t.To - t.From).magnitude;
+			float total = (transition.To - transition.From).magnitude;
 			if (total <= 0f)
 				return 1f;
-			return Math.Clamp(1f - (t.To - m_current).magnitude / total, 0f, 1f);
+			return Math.Clamp(1f - (transition.To - m_current).magnitude / total, 0f, 1f);
 		}
 
 		private static float MoveTowards(float current, float target, float maxDelta)
