@@ -60,13 +60,12 @@ namespace Moon.Timeline
 
     public readonly struct ScopeBitmaskTracker(ScopeBitmask initial)
     {
-        private readonly ScopeBitmask de = initial;
-        public ScopeBitmask Current { get => de; init => de = value; }
+        private readonly ScopeBitmask current = initial;
+        public ScopeBitmask Current { get => current; init => current = value; }
 
         public ScopeBitmaskTracker LockNext(out ScopeBitmask scope)
         {
-            ScopeBitmask scope1 = Current;
-            scope = scope1;
+            scope = Current;
             scope = new(scope.D1, scope.D2 | 128UL);
             return new(scope);
         }
