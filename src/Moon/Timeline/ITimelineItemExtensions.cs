@@ -7,11 +7,11 @@ namespace Moon.Timeline
         /// <summary>
         /// エンティティ・スコープ・アプリケーショントラックからUnityObjectを取り出す。そうでない場合はnull
         /// </summary>
-        public static UnityEngine.Object AsUnityObject(this ITimelineItem item)
+        public static Object AsUnityObject(this ITimelineItem item)
         {
             switch (item)
             {
-                case ITimelineScope scope: return scope.ScopeData as UnityEngine.Object;
+                case ITimelineScope scope: return scope.ScopeData as Object;
                 case ITimelineEntity entity: return entity.Component;
                 case ApplicationTrack app: return app;
                 default: return null;

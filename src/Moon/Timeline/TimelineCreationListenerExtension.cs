@@ -12,7 +12,7 @@ namespace Moon.Timeline
 
     public static class TimelineCreationListenerExtensions
     {
-        private static System.Type[] m_creatingListenersObjectBlacklist = new[]
+        private static Type[] m_creatingListenersObjectBlacklist = new[]
         {
             // TimelineView に Persistent Component をアタッチさせるとき、
             // 同じオブジェクトのMonoBehaviourはクリエイティングリスナとして認識させたくないためのブラックリスト
@@ -36,7 +36,7 @@ namespace Moon.Timeline
             return list;
         }
 
-        private static bool IsTypeOnBlacklist(System.Type type)
+        private static bool IsTypeOnBlacklist(Type type)
         {
             foreach (var blacklisted in m_creatingListenersObjectBlacklist)
                 if (blacklisted.IsAssignableFrom(type))
@@ -60,7 +60,7 @@ namespace Moon.Timeline
     [AttributeUsage(AttributeTargets.Field,
         Inherited = false,
         AllowMultiple = false)]
-    public class AutoFillOnCreationAttribute : System.Attribute
+    public class AutoFillOnCreationAttribute : Attribute
     {
         public enum ResolveConflict
         {

@@ -124,7 +124,7 @@ namespace Moon.Timeline
 			m_playState = TimelineItemRecordUtils.EntityPlayState.Paused;
 		}
 
-		public void Play(global::ContextNode context, bool loopContext)
+		public void Play(ContextNode context, bool loopContext)
 		{
 			if (TimelineItem is ILoopInterested loopInterested)
 				loopInterested.LoopContext = loopContext;

@@ -9,7 +9,7 @@ namespace Moon.Timeline
 	public class TimelineRegistryChunk : MonoBehaviour
 	{
 		/// <summary>Adds a clip per item under the clip <paramref name="self"/>, in the context extended by <paramref name="ctx"/>.</summary>
-		public void ActiveClips(ClipIndex self, ref ConstraintsTreeBuilder fn, [CanBeNull] global::ContextNode ctx)
+		public void ActiveClips(ClipIndex self, ref ConstraintsTreeBuilder fn, [CanBeNull] ContextNode ctx)
 		{
 			foreach (TimelineRegistryChunkRecord record in Items ?? new List<TimelineRegistryChunkRecord>())
 			{
