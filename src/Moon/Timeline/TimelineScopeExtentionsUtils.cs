@@ -63,7 +63,7 @@ namespace Moon.Timeline
 
 		private static MoonTimeline ParentTimelineOf(MoonTimeline timeline)
 		{
-			if (((ITimelineItem)timeline).ITimelineEntityParent is MoonTimeline parent)
+			if (timeline.ITimelineEntityParent is MoonTimeline parent)
 				return parent;
 			for (var ancestor = timeline.transform.parent; ancestor != null; ancestor = ancestor.parent)
 				if (ancestor.GetComponent<MoonTimeline>() is { } candidate && candidate.GetItemRecordFor(timeline) != null)
