@@ -124,17 +124,17 @@ namespace Moon.Timeline
         /// <param name="timelineItem"></param>
         protected EntityId AddChildNormally(ITimelineItem timelineItem)
         {
-            var entity = new TimelineItemRecord(timelineItem, this);
+            var record = new TimelineItemRecord(timelineItem, this);
             
             // And the order it happened
-            entity.EntityId = new EntityId((ushort)entityRecords.Count);
-            timelineItem.EntityId = entity.EntityId;
+            record.EntityId = new EntityId((ushort)entityRecords.Count);
+            timelineItem.EntityId = record.EntityId;
             timelineItem.ITimelineEntityParent = this;
 
             // This is technically the only "valid" source of entity id
-            entityRecords.Add(entity);
+            entityRecords.Add(record);
             
-            return entity.EntityId;
+            return record.EntityId;
         }
         
         public VirtualMoonTimeline AddVirtualTimeline(string name)
@@ -165,14 +165,14 @@ namespace Moon.Timeline
             var record = GetTimelineItemRecordForSafe(entityId);
             if (record == null)
                 return EntityId.NewNull;
-            var etConstraints = record.Constraints;
-            for (int i = 0, length = etConstraints.Count; i < length; ++i)
+            var constraints = record.Constraints;
+            for (int i = 0, length = constraints.Count; i < length; ++i)
             {
-                var et = etConstraints[i];
-                if (et.Key != constraint)
+                var entry = constraints[i];
+                if (entry.Key != constraint)
                     continue;
                 
-                return et.Value.ConstraitedToEntityId;
+                return entry.Value.ConstraitedToEntityId;
             }
 
             return EntityId.NewNull;
@@ -183,14 +183,14 @@ namespace Moon.Timeline
             var record = GetTimelineItemRecordFor(entityId);
             if (record == null)
                 return -1;
-            var etConstraints = record.Constraints;
-            for (int i = 0, length = etConstraints.Count; i < length; ++i)
+            var constraints = record.Constraints;
+            for (int i = 0, length = constraints.Count; i < length; ++i)
             {
-                var et = etConstraints[i];
-                if (et.Key != constraint)
+                var entry = constraints[i];
+                if (entry.Key != constraint)
                     continue;
                 
-                return et.Value.EventId;
+                return entry.Value.EventId;
             }
             return -1;
         }
@@ -200,14 +200,14 @@ namespace Moon.Timeline
             var record = GetTimelineItemRecordFor(entityId);
             if (record == null)
                 return float.NaN;
-            var etConstraints = record.Constraints;
-            for (int i = 0, length = etConstraints.Count; i < length; ++i)
+            var constraints = record.Constraints;
+            for (int i = 0, length = constraints.Count; i < length; ++i)
             {
-                var et = etConstraints[i];
-                if (et.Key != constraint)
+                var entry = constraints[i];
+                if (entry.Key != constraint)
                     continue;
                 
-                return et.Value.TimeOffset;
+                return entry.Value.TimeOffset;
             }
             Debug.LogError($"Couldn't find entityId {entityId} from timeline {Name}");
             return float.NaN;
@@ -278,7 +278,7 @@ namespace Moon.Timeline
 
         public List<T> GetAnimators<T>() where T: class
         {
-            var List = new List<T>();
+            var animators = new List<T>();
             for (int i = 0, length = EntityRecords.Count; i < length; ++i)
             {
                 if (EntityRecords[i] == null)
@@ -289,9 +289,9 @@ namespace Moon.Timeline
                 if (animator == null)
                     continue;
                 
-                List.Add(animator);
+                animators.Add(animator);
             }
-            return List;
+            return animators;
         }
         #endregion
 
@@ -337,7 +337,7 @@ namespace Moon.Timeline
             if (editorComponent == null)
                 return false;
 
-            var EntityIdMap = new Dictionary<int, EntityId>();
+            var entityIdMap = new Dictionary<int, EntityId>();
             var entityRecords = editorComponent.EntityRecords;
             var attemptsCounter = 0;
             while (true)
@@ -372,14 +372,14 @@ namespace Moon.Timeline
                             {
                                 driven.ShouldUpdate = true;
                                 somethingWasPosted = true;
-                                EntityIdMap[eventId] = sourceEntityId;
+                                entityIdMap[eventId] = sourceEntityId;
                                 continue;
                             }
 
-                            if (entity is VirtualMoonTimeline entityEditorContainer)
+                            if (entity is VirtualMoonTimeline nestedTimeline)
                             {
                                 // its children wait on its start or stop (as their parent's), which this event fires
-                                somethingWasPosted |= entityEditorContainer.PostEvent(scope, EntityId.Parent, current.Key.Kind == Constraint.Start ? EventId.EntityStart : EventId.EntityStop);
+                                somethingWasPosted |= nestedTimeline.PostEvent(scope, EntityId.Parent, current.Key.Kind == Constraint.Start ? EventId.EntityStart : EventId.EntityStop);
                             }
                         }
 
@@ -394,7 +394,7 @@ namespace Moon.Timeline
                 }
 
                 // on the way out
-                if (EntityIdMap.TryGetValue(eventId, out var mappedEntityId))
+                if (entityIdMap.TryGetValue(eventId, out var mappedEntityId))
                     eventId = mappedEntityId.Id;
                 Debug.LogError("Entity's parent went invisible, transitioning to parent " + scope.Name);
                 // Down Into Parent
@@ -476,12 +476,12 @@ namespace Moon.Timeline
             var length = entityRecords.Count;
             for (int i = 0; i < length; ++i)
             {
-                var et = entityRecords[i];
-                if (et == null)
+                var record = entityRecords[i];
+                if (record == null)
                     continue;
 
-                if (et.Entity == timelineItem)
-                    return et;
+                if (record.Entity == timelineItem)
+                    return record;
             }
             
             Debug.LogError("Couldn't find timeline item " + timelineItem.Name);
