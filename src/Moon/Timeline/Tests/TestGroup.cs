@@ -19,22 +19,22 @@ namespace Moon.Timeline.Tests
             switch (Mode)
             {
                 case TestGroupMode.FixedLength:
-                    var anim1 = fn.TimelineInstance();
-                    var anim2 = fn.TimelineInstance();
+                    var root = fn.TimelineInstance();
+                    var bloop = fn.TimelineInstance();
                     fn.TimelineInstance();
                     
-                    anim1.Name = "Root";
-                    anim2.Name = "Bloop";
-                    var te1 = anim2.AddTimelineEntityVirtual();
-                    var te2 = anim2.AddTimelineEntityVirtual();
-                    te1.Name = "Bump";
-                    te2.Name = "Grump";
+                    root.Name = "Root";
+                    bloop.Name = "Bloop";
+                    var bump = bloop.AddTimelineEntityVirtual();
+                    var grump = bloop.AddTimelineEntityVirtual();
+                    bump.Name = "Bump";
+                    grump.Name = "Grump";
 
-                    var rec1 = anim1.GetTimelineItemRecordForSafe(MoonTimeline.SetUpPipeline(fn.On(anim2), ctx).TimelineId);
-                    rec1.PreCalculatedLength = 3;
+                    var bloopRecord = root.GetTimelineItemRecordForSafe(MoonTimeline.SetUpPipeline(fn.On(bloop), ctx).TimelineId);
+                    bloopRecord.PreCalculatedLength = 3;
 
-                    anim2.HasCustomContentEnd = (a) => true;
-                    anim2.Contents.FinishCall(arg => { GameObject.Destroy(arg.GameObject); }, 0).Float.Add(2f);
+                    bloop.HasCustomContentEnd = (a) => true;
+                    bloop.Contents.FinishCall(arg => { GameObject.Destroy(arg.GameObject); }, 0).Float.Add(2f);
                     break;
                 case TestGroupMode.Normal:
                     break;
