@@ -13,7 +13,7 @@ namespace Moon.Timeline
 
         private float cachedValue;
 
-        private int eventIndex;
+        private int eventId;
 
         private EntityId constrainedTo;
 
@@ -26,7 +26,7 @@ namespace Moon.Timeline
         public CustomTimelineConstraint(EntityId constrainedTo, int eventId, float timeOffset)
         {
             this.constrainedTo = constrainedTo;
-            eventIndex = eventId;
+            this.eventId = eventId;
             this.timeOffset = timeOffset;
             dirty = true;
         }
@@ -43,8 +43,8 @@ namespace Moon.Timeline
         }
 
         public int EventId {
-            get => eventIndex;
-            set => eventIndex = value;
+            get => eventId;
+            set => eventId = value;
         }
 
         public EntityId ConstrainedTo {
