@@ -88,34 +88,34 @@ namespace Moon.Timeline
         /// </summary>
         public object FindObjectOfType(System.Collections.Generic.List<Object> objects, Type findType)
         {
-            var ans = default(object);
+            var found = default(object);
 
             foreach (var obj in objects)
             {
                 if (findType.IsInstanceOfType(obj))
                 {
-                    if (ans is null || m_resolveConflict == ResolveConflict.PickLast)
+                    if (found is null || m_resolveConflict == ResolveConflict.PickLast)
                     {
-                        ans = obj;
+                        found = obj;
                     }
                 }
             }
 
-            if (ans is not null)
-                return ans;
+            if (found is not null)
+                return found;
 
             foreach (var child in objects.OfType<Component>())
             {
                 foreach (var result in child.GetComponentsInChildren(findType))
                 {
-                    if(ans is null || m_resolveConflict == ResolveConflict.PickLast)
+                    if(found is null || m_resolveConflict == ResolveConflict.PickLast)
                     {
-                        ans = result;
+                        found = result;
                     }
                 }
             }
 
-            return ans;
+            return found;
         }
 
         public static void ProcessField(ITimelineItemCreationListener owner, FieldInfo field)
