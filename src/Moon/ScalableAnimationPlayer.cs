@@ -26,7 +26,7 @@ namespace Moon
         public class Event:IDragableEventDescriptor, IEventDescriptor
         {
             [Range(0,1)] public float NormalizedTime;
-            [Min(200)] public int Id;
+            [Min(Moon.Timeline.EventId.FirstAvailableEventId)] public int Id;
             public string Title;
 
             private Single m_simulatedTime;
@@ -360,7 +360,7 @@ namespace Moon
         public EntityId AddNewEvent()
         {
             MarkerEvents ??= new List<Event>();
-            int id = 200;
+            int id = EventId.FirstAvailableEventId;
             foreach (Event marker in MarkerEvents)
                 id = Math.Max(id, marker.Id + 1);
             MarkerEvents.Add(new Event { Id = id, Title = $"Event {id}" });
