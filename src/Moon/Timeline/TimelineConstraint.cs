@@ -45,10 +45,10 @@ namespace Moon.Timeline {
 
 		public bool EffectsParentLength => IConstraint.EffectsParentLengthOf(this);
 
-		public void ConstrainTo(EntityId entity, float offset, int constraintType) {
+		public void ConstrainTo(EntityId entity, float offset, int eventId) {
 			ConstrainedTo = entity;
 			TimeOffset = offset;
-			EventId = constraintType;
+			EventId = eventId;
 		}
 
 		public void SetConstraintToUnsafe(EntityId id) {
