@@ -6,10 +6,10 @@ using UnityEngine;
 ///
 /// Like:
 /// interface IGameObjectTargetOwner : ITargetOwner => MoonReference of GameObject
-/// interface ITransformTargetOwner : ITargetOwner => MoonReference of GameObject
+/// interface ITransformTargetOwner : ITargetOwner => MoonReference of Transform
 ///
 /// class Foo : IGameObjectTargetOwner => MoonReference of GameObject
-/// class Foo : ITransformTargetCOwner => MoonReference of Transform
+/// class Foo : ITransformTargetOwner => MoonReference of Transform
 ///
 /// </summary>
 public partial interface ITransformTargetOwner : ITargetOwner
