@@ -160,7 +160,7 @@ namespace Moon.Timeline {
 		public virtual void MakeTimeline(ClipIndex self, ref ConstraintsTreeBuilder fn, ref ContextNode ctx) { }
 
 
-		private void PostEvent2(int eventId) {
+		private void PostEventId(int eventId) {
 			if (PostEventViaTheLoop is null) {
 				Debug.LogError($"Timeline system is not enabled refer to documentation for detailed information.");
 				return;
@@ -170,15 +170,15 @@ namespace Moon.Timeline {
 		}
 
 		public void PostEvent<TEnum>(TEnum evt) where TEnum : struct, Enum {
-			PostEvent2(NumberCache.Converter.ToInt32(evt));
+			PostEventId(NumberCache.Converter.ToInt32(evt));
 		}
 
 		public void PostEvent(EntityEvent evt) {
-			PostEvent2(TimelineEvents.Converter.ToId(evt));
+			PostEventId(TimelineEvents.Converter.ToId(evt));
 		}
 
 		public void PostContentEnd() {
-			PostEvent2(TimelineEvents.CONTENT_END);
+			PostEventId(TimelineEvents.CONTENT_END);
 		}
 
 		public void PostEventInLocalTime(EntityEvent evt, double localTime) {
