@@ -499,7 +499,7 @@ namespace Moon.Timeline
 			for (int i = 0; i < this.m_clipCount; i++) 
 				this.m_clips[i].Dispose();
 
-			if ((int) this.PlayingClipsHead != -1 && (int) this.PlayingClipsHead < this.ClipStates.Length)
+			if (this.PlayingClipsHead != ClipIndex.Invalid && this.PlayingClipsHead < this.ClipStates.Length)
 			{
 				for (ClipIndex index = this.PlayingClipsHead; index != ClipIndex.Invalid; index = this.ClipStates[index].PlayingIndex)
 				{
@@ -552,14 +552,13 @@ namespace Moon.Timeline
 			while (lo <= hi)
 			{
 				int mid = (int) (((uint) hi + (uint) lo) >> 1);
-				bool b2 = input[mid].TimeOffset <= timeOffset + 1E-06;
-				if (b2)
+				if (input[mid].TimeOffset <= timeOffset + c_epsilon)
 					lo = 1 + mid;
 				else
 					hi = mid - 1;
 			}
 
-			if (input[hi].TimeOffset <= timeOffset + 1E-06)
+			if (input[hi].TimeOffset <= timeOffset + c_epsilon)
 				return 1 + hi;
 
 			return hi;
@@ -572,7 +571,7 @@ namespace Moon.Timeline
 
 		private void BuildKeypoint(NodeIndex nodeIndex)
 		{
-			switch (this.m_nodes[(NodeIndex) nodeIndex].Kind)
+			switch (this.m_nodes[nodeIndex].Kind)
 			{
 				case TimelineNodeKind.Start:
 				{
@@ -604,7 +603,7 @@ namespace Moon.Timeline
 					return node.Target ?? ClipIndex.Invalid;
 			}
 
-			throw new InvalidOperationException("Couldn't find the related positive constraint for " + (object) index + "!");
+			throw new InvalidOperationException("Couldn't find the related positive constraint for " + index + "!");
 		}
 
 		private void BuildRegular(NodeIndex nodeIndex, int rangeIndex, double timeOffset)
