@@ -362,17 +362,17 @@ namespace Moon.Timeline
 				return default;
 			
 			Span<TimelineEvent> events    = this.Events;
-			EventIndex          keypoints = EventIndex.Invalid;
+			EventIndex          first     = EventIndex.Invalid;
 			
 			for (int j = events.Length; j --> 0;)
 			{
 				ref TimelineEvent evt = ref events[j];
 				if (evt.ClipIndex != clip.ThisIndex) continue;
-				evt.NextEventIndex = keypoints;
-				keypoints = (EventIndex) j;
+				evt.NextEventIndex = first;
+				first = (EventIndex) j;
 			}
 
-			return new EventListEnumerable(keypoints, events);
+			return new EventListEnumerable(first, events);
 		}
 
 		public NodeIndex FindMatchingStartNodeIndex(TimelineItemRecord r, bool enforce = false)
@@ -435,13 +435,13 @@ namespace Moon.Timeline
 
 		public void SetClipNotPlaying(ClipIndex index)
 		{
-			ClipIndex t = ClipIndex.Invalid;
+			ClipIndex previous = ClipIndex.Invalid;
 			for (ClipIndex i = this.PlayingClipsHead; i != index; i = this.ClipStates[i].PlayingIndex)
-				t = i;
-			if (t == ClipIndex.Invalid)
+				previous = i;
+			if (previous == ClipIndex.Invalid)
 				this.PlayingClipsHead = this.ClipStates[index].PlayingIndex;
 			else
-				ClipStates.AsSpan()[t].PlayingIndex = this.ClipStates[index].PlayingIndex;
+				ClipStates.AsSpan()[previous].PlayingIndex = this.ClipStates[index].PlayingIndex;
 			this.TotalClipsPlaying--;
 		}
 
@@ -453,11 +453,11 @@ namespace Moon.Timeline
 		public double GetEstimate(ref TimelineNode node, double? fallbackValue = null)
 		{
 			var      clip    = this.Timeline.Clips[this.Clips[node.ClipIndex].ThisIndex];
-			TimeSpan item    = clip.Play.SpeedEstimate * (uint)node.AnimationOffset;
+			TimeSpan offset  = clip.Play.SpeedEstimate * (uint)node.AnimationOffset;
 			double   minimum = (clip.IsInfinite ? fallbackValue.GetValueOrDefault() : clip.EstimatedDuration.TotalSeconds);
-			if (!fallbackValue.HasValue || item.TotalSeconds >= minimum)
+			if (!fallbackValue.HasValue || offset.TotalSeconds >= minimum)
 			{
-				return item.TotalSeconds;
+				return offset.TotalSeconds;
 			}
 
 			return fallbackValue.Value;
@@ -613,34 +613,34 @@ namespace Moon.Timeline
 			if (!node.LinksWithCurrentKind)
 				return;
 			
-			var v = TimelineNodeKindHelpers.KindToGroup(Nodes[node.StartNode].Kind);
-			bool flag = v == TimelineNodeGroup.PositiveConstraint || v == TimelineNodeGroup.NegativeConstraint;
+			var startGroup = TimelineNodeKindHelpers.KindToGroup(Nodes[node.StartNode].Kind);
+			bool isConstraint = startGroup == TimelineNodeGroup.PositiveConstraint || startGroup == TimelineNodeGroup.NegativeConstraint;
 			ref ActionRecordsRange range = ref RecordRanges.AsSpan()[rangeIndex].range;
 
-			if (flag && Nodes[node.StartNode].ClipIndex == rangeIndex)
+			if (isConstraint && Nodes[node.StartNode].ClipIndex == rangeIndex)
 			{
-				ClipIndex lhs = this.GetClosestMaxGroup(range.MaxGroup);
-				NodeIndex num = m_clips[lhs].DonorNode;
-				if (num != NodeIndex.Invalid)
+				ClipIndex maxGroupClip = this.GetClosestMaxGroup(range.MaxGroup);
+				NodeIndex donorNode = m_clips[maxGroupClip].DonorNode;
+				if (donorNode != NodeIndex.Invalid)
 				{
-					if (range.MaxGroup > v)
+					if (range.MaxGroup > startGroup)
 					{
-						range.MaxGroup = v;
-						AddMaxConstraintStopWithOffset(lhs, num, rangeIndex, timeOffset);
+						range.MaxGroup = startGroup;
+						AddMaxConstraintStopWithOffset(maxGroupClip, donorNode, rangeIndex, timeOffset);
 					}
 
-					if (lhs == m_clips[node.SelfTarget].Time.ConstraintBase && m_nodes[num].ClipIndex == range.MinGroup)
-						CreateRecordFromNode(rangeIndex, ref this.Nodes[num], timeOffset);
+					if (maxGroupClip == m_clips[node.SelfTarget].Time.ConstraintBase && m_nodes[donorNode].ClipIndex == range.MinGroup)
+						CreateRecordFromNode(rangeIndex, ref this.Nodes[donorNode], timeOffset);
 				}
 
-				if (lhs != node.SelfTarget)
+				if (maxGroupClip != node.SelfTarget)
 					return;
 			}
 
 			if (node.IsStop(out _))
 			{
 				range.MinGroup = node.TargetGroup;
-				if (!flag || range.MaxGroup > range.MinGroup)
+				if (!isConstraint || range.MaxGroup > range.MinGroup)
 					return;
 			}
 
@@ -669,12 +669,12 @@ namespace Moon.Timeline
 			if (offset < 0.0)
 				offset = 0.0;
 			ClearHandles();
-			ActionRecord record1 = default(ActionRecord);
-			record1.TimeOffset = offset;
-			record1.SetValues(stopNode, this.m_clips[index].Timescale);
-			record1.Time.RangeIndex = rangeIndex;
-			int length = StableBinarySearchInsertPosition(ref AllRecords, offset);
-			AllRecords.InsertAt(length, record1);
+			ActionRecord stopRecord = default(ActionRecord);
+			stopRecord.TimeOffset = offset;
+			stopRecord.SetValues(stopNode, this.m_clips[index].Timescale);
+			stopRecord.Time.RangeIndex = rangeIndex;
+			int position = StableBinarySearchInsertPosition(ref AllRecords, offset);
+			AllRecords.InsertAt(position, stopRecord);
 			++this.RecordRanges.AsSpan()[rangeIndex].range.From;
 		}
 
@@ -797,14 +797,14 @@ namespace Moon.Timeline
 					$" {eventRootNode.AnimationOffset}" +
 					$" {(kp.IsDone || NodeIndex.IsValid(kp.CurrentEvent) ? "has been handled" : "Pending until " + eventRootNode.GetEstimate(in kp.Timescale) + "ms")})");
 
-				foreach (ActionRecord record1 in records)
+				foreach (ActionRecord record in records)
 				{
-					if (record1.NodeIndex != eventRootNodeIndex)
+					if (record.NodeIndex != eventRootNodeIndex)
 						continue;
 
-					sb.Append($"\n  - Target{record1.Time.Index} {record1} ");
+					sb.Append($"\n  - Target{record.Time.Index} {record} ");
 
-					int index = record1.OwnerClipIndex;
+					int index = record.OwnerClipIndex;
 
 					while (index > 0)
 					{
