@@ -9,7 +9,7 @@ namespace Moon.Timeline
         public readonly EntityAction Action;
         public readonly ScopeBitmask Scope;
         public NodeIndex SourceNodeIndex;
-        private double df;
+        private double m_timeOffset;
 
         public ActionRecord(
             ClipIndex clipIndex,
@@ -21,7 +21,7 @@ namespace Moon.Timeline
             ClipIndex = clipIndex;
             SourceNodeIndex = sourceNodeIndex;
             Action = action;
-            df = timeOffset;
+            m_timeOffset = timeOffset;
             Scope = scope;
         }
 
@@ -94,9 +94,9 @@ namespace Moon.Timeline
 
         public override int GetHashCode()
         {
-            return System.HashCode.Combine(ClipIndex, (int)Action, Scope.GetHashCode(), SourceNodeIndex, TimeOffset);
+            return HashCode.Combine(ClipIndex, (int)Action, Scope.GetHashCode(), SourceNodeIndex, TimeOffset);
         }
 
-        public double TimeOffset { [MethodImpl(MethodImplOptions.AggressiveInlining)] readonly get => df; [MethodImpl(MethodImplOptions.AggressiveInlining)] set => df = value; }
+        public double TimeOffset { [MethodImpl(MethodImplOptions.AggressiveInlining)] readonly get => m_timeOffset; [MethodImpl(MethodImplOptions.AggressiveInlining)] set => m_timeOffset = value; }
     }
 }
