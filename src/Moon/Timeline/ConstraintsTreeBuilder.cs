@@ -60,7 +60,7 @@ namespace Moon.Timeline
 
 		public EventIndex AddConstrainedEvent(ClipIndex clipIndex, EventInfo eventDef, TimelineItemConstraint constraint)
 		{
-			return this.CreateEvent(clipIndex, eventDef.Event, new TimelineItemConstraint?(constraint));
+			return this.CreateEvent(clipIndex, eventDef.Event, constraint);
 		}
 
 		public void SetStaticTimescale(ClipIndex clipIndex, double ts)
@@ -178,8 +178,8 @@ namespace Moon.Timeline
 			ClipIndex container = clipData.Container;
 			EntityId eventStart = clipData.Def.Id;
 			EntityId eventEnd = evt.Id;
-			uint num;
-			if (container.TryReadContainer(this.m_cache, out num) && !InteractionFactory.IsSect(evt))
+			uint containerIndex;
+			if (container.TryReadContainer(this.m_cache, out containerIndex) && !InteractionFactory.IsSect(evt))
 			{
 				eventStart = evt.Id;
 				eventEnd = default(EntityId);
