@@ -145,7 +145,6 @@ namespace Moon.Timeline
 
         public ClipIndex ThisIndex => Index;
         public NodeIndex EndNodeIndex { get => StopNodeIndex; set => StopNodeIndex = value; }
-        public NodeIndex _NodeIndex => StartNodeIndex;
         public ContextNode Context { get => SolutionContext; set => SolutionContext = value; }
         public Parent<ITimelineEntity> Parent => new(ItemRef?.Value as ITimelineEntity, EntityId);
 

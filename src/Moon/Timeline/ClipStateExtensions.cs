@@ -63,7 +63,5 @@ namespace Moon.Timeline
         public object Node;
         /// <summary>Next clip in the solution's list of playing clips.</summary>
         public ClipIndex PlayingIndex;
-
-        public AnimatorPlayState _Status => Status;
     }
 }

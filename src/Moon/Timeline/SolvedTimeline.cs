@@ -203,7 +203,7 @@ namespace Moon.Timeline
 			c = (ctx.Events[ey.Index].IsDone ? 1 : 0).CompareTo(ctx.Events[ex.Index].IsDone ? 1 : 0);
 			if (c != 0)
 				return c;
-			return ctx.m_events[ey.Index]._NodeIndex.CompareTo(ctx.m_events[ex.Index]._NodeIndex);
+			return ctx.m_events[ey.Index].NodeIndex.CompareTo(ctx.m_events[ex.Index].NodeIndex);
 		}
 
 		/// <summary>
@@ -300,7 +300,7 @@ namespace Moon.Timeline
 		
 		public bool IsClipActive(ClipIndex i)
 		{
-			return this.IsTimelinePlaying() && i != ClipIndex.Invalid && (int)this.ClipStates[i]._Status > 0;
+			return this.IsTimelinePlaying() && i != ClipIndex.Invalid && (int)this.ClipStates[i].Status > 0;
 		}
 
 		public MonoBehaviour GetBehaviourContext()
@@ -788,7 +788,7 @@ namespace Moon.Timeline
 			foreach (ref TimelineEvent kp in solution.Events)
 			{
 				printed = false;
-				NodeIndex eventRootNodeIndex = kp._NodeIndex;
+				NodeIndex eventRootNodeIndex = kp.NodeIndex;
 
 				ref TimelineNode eventRootNode = ref solution.m_nodes[eventRootNodeIndex];
 

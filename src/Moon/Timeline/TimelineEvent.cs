@@ -41,7 +41,6 @@ namespace Moon.Timeline
         public EventIndex EventIndex => Index;
         public EventIndex NextEventIndex { get => NextSiblingIndex; set => NextSiblingIndex = value; }
         public NodeIndex NodeIndex => AssociatedNode;
-        public NodeIndex _NodeIndex => AssociatedNode;
         public TimelineItemConstraint Constraint { get => InternalConstraint.GetValueOrDefault(); set => InternalConstraint = value; }
 
         public bool Next(Span<TimelineEvent> events, out TimelineEvent? evt) {
