@@ -510,7 +510,7 @@ namespace Moon.Timeline
 
 			if (Play.PlayerSingleton.IsPlaybackActive(this))
 			{
-				Play.PlayerSingleton.HalCurrentlyPlayingSolution(this);
+				Play.PlayerSingleton.HaltCurrentlyPlayingSolution(this);
 			}
 
 			Key.Dispose();
@@ -652,7 +652,7 @@ namespace Moon.Timeline
 			if (!Play.PlayerSingleton.IsPlaybackActive(this) || m_handlesCleared)
 				return;
 			m_handlesCleared = true;
-			Play.PlayerSingleton.HalCurrentlyPlayingSolution(this);
+			Play.PlayerSingleton.HaltCurrentlyPlayingSolution(this);
 		}
 
 		private void AddMaxConstraintStopWithOffset(ClipIndex index, NodeIndex stopNode, int rangeIndex, double offset)

@@ -65,7 +65,7 @@ namespace Moon.Timeline
 
 		public bool IsPlaybackActive(SolvedTimeline solution) => m_playing.Contains(solution);
 
-		public void HalCurrentlyPlayingSolution(SolvedTimeline solution) => m_playing.Remove(solution);
+		public void HaltCurrentlyPlayingSolution(SolvedTimeline solution) => m_playing.Remove(solution);
 
 		/// <summary>
 		/// One frame: starts what was asked for the next frame, advances every playing solution, and disposes the
