@@ -11,9 +11,9 @@ public readonly struct PlaybackHandle
   readonly SolvedTimeline m_playback;
 
 
-  public PlaybackHandle(SolvedTimeline pb, ClipIndex clipIndex)
+  public PlaybackHandle(SolvedTimeline playback, ClipIndex clipIndex)
   {
-    m_playback = pb;
+    m_playback = playback;
     ClipIndex = clipIndex;
   }
 

@@ -717,22 +717,22 @@ namespace Moon.Timeline
 			return null;
 		}
 
-        public static void PrintNode(Span<ClipData> clips, Span<TimelineNode> nodes, NodeIndex nodeIndex, int depth, StringBuilder p)
+        public static void PrintNode(Span<ClipData> clips, Span<TimelineNode> nodes, NodeIndex nodeIndex, int depth, StringBuilder sb)
         {
             if (nodeIndex == NodeIndex.Invalid)
                 return;
-            p.Append("  ");
+            sb.Append("  ");
             ClipIndex clipIndex = nodes[nodeIndex].ClipIndex;
             NodeIndex startNode = nodes[nodeIndex].StartNode;
             nodes[nodeIndex].StartNodeIndex();
             if (startNode == NodeIndex.Invalid)
             {
-                p.AppendFormat("Node{0} ({1}, {2})", nodeIndex, nodes[nodeIndex].Kind, nodes[nodeIndex].AnimationOffset.ToString());
-                PrintNode(clips, nodes, clips[clipIndex].DonorNode, depth + 1, p);
+                sb.AppendFormat("Node{0} ({1}, {2})", nodeIndex, nodes[nodeIndex].Kind, nodes[nodeIndex].AnimationOffset.ToString());
+                PrintNode(clips, nodes, clips[clipIndex].DonorNode, depth + 1, sb);
             }
             else
             {
-                p.AppendFormat("Node{0} ({1}, {2} of Node{3})", nodeIndex, nodes[nodeIndex].Kind, nodes[nodeIndex].AnimationOffset.ToString(), startNode);
+                sb.AppendFormat("Node{0} ({1}, {2} of Node{3})", nodeIndex, nodes[nodeIndex].Kind, nodes[nodeIndex].AnimationOffset.ToString(), startNode);
                 nodeIndex = startNode;
             }
         }

@@ -41,10 +41,10 @@ namespace Moon.Timeline
         public int RecordIndex;
         public bool SkipActionRecord;
 
-        public TimelineNode(NodeIndex nodeIndex, ClipIndex clipIndex, EntityAction e, ClipIndex container) : this() {
+        public TimelineNode(NodeIndex nodeIndex, ClipIndex clipIndex, EntityAction action, ClipIndex container) : this() {
             Index = nodeIndex;
             ClipIndex = clipIndex;
-            Action = e;
+            Action = action;
             ContributeToMaxDuration = true;
             RecordIndex = -1;
             Container = container;
