@@ -8,9 +8,7 @@ namespace Moon.Timeline
 	{
 		public static ConstraintsTree CreateFor(ITimelineEntity root, ContextNode contextNode)
 		{
-			TimelineCache timelineCache = new TimelineCache(new ClipData[16], new TimelineNode[48], new TimelineEvent[48]);
-			ConstraintsTreeBuilder constraintsTreeBuilder = new ConstraintsTreeBuilder(root, contextNode, timelineCache);
-			return constraintsTreeBuilder.BuildRoot();
+			return new ConstraintsTreeBuilder(root, contextNode, new TimelineCache(new ClipData[16], new TimelineNode[48], new TimelineEvent[48])).BuildRoot();
 		}
 
 		/// <summary>Builds the tree of a timeline into the given buffers.</summary>
