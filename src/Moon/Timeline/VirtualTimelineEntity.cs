@@ -333,12 +333,8 @@ namespace Moon.Timeline
         /// <summary>Drives the children waiting on event <paramref name="eventId"/> of entity <paramref name="id"/>; true when one was driven.</summary>
         public bool PostEvent(ITimelineScope scope, EntityId id, int eventId)
         {
-            var editorComponent = this;
-            if (editorComponent == null)
-                return false;
-
             var entityIdMap = new Dictionary<int, EntityId>();
-            var entityRecords = editorComponent.EntityRecords;
+            var entityRecords = EntityRecords;
             var attemptsCounter = 0;
             while (true)
             {
