@@ -29,7 +29,7 @@ namespace Moon
             [Min(Moon.Timeline.EventId.FirstAvailableEventId)] public int Id;
             public string Title;
 
-            private Single m_simulatedTime;
+            private float m_simulatedTime;
             private bool m_isSent;
             private float m_customPreviewTime;
 
