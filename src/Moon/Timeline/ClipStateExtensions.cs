@@ -10,7 +10,6 @@ namespace Moon.Timeline
             if (state.PrevPlayingClip.IsValid || head == index) // already linked: unlink it first
                 states.SetClipNotPlaying(index, ref head);
             var next = head;
-            var prev = state.PrevPlayingClip;
 
             state.IsActive = true;
             state.PrevPlayingClip = ClipIndex.Invalid;
@@ -19,9 +18,6 @@ namespace Moon.Timeline
 
             if (next.IsValid)
                 states[next].PrevPlayingClip = index;
-
-            if (prev.IsValid)
-                states[prev].NextPlayingClip = next;
 
             head = index;
         }
