@@ -65,8 +65,7 @@ namespace Moon.Timeline
 
         public ScopeBitmaskTracker LockNext(out ScopeBitmask scope)
         {
-            scope = Current;
-            scope = new(scope.D1, scope.D2 | 128UL);
+            scope = new(Current.D1, Current.D2 | 128UL);
             return new(scope);
         }
     }
